@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using EventBus.Abstractions;
-using valdaRia.Core.Domain.Events;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Delivery.Application.AccessToken;
 using valdaRia.Delivery.Application.Services;

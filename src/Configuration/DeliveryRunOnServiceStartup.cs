@@ -1,6 +1,5 @@
 using EventBus.Abstractions;
 using System.Threading.Tasks;
-using valdaRia.Core.Domain.Events;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Events;
 using valdaRia.Delivery.Domain.IntegrationEvents;

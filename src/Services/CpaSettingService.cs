@@ -7,7 +7,6 @@ using Microsoft.Extensions.Caching.Memory;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.Models;
 using Exceptionless;
-using valdaRia.Core.Domain.Exceptions;
 
 public class CpaSettingService : ICpaSettingService
 {

@@ -29,7 +29,6 @@ using valdaRia.Core.Domain.ViewModels.ValdaRiaTone;
 using Microsoft.Extensions.Primitives;
 using valdaRia.Core.Domain.Extensions;
 using valdaRia.Core.Domain.Models.Enums;
-using valdaRia.Delivery.Domain.Extensions;
 using Exceptionless;
 
 namespace valdaRia.Delivery.Application.Services

@@ -2,7 +2,6 @@ using System.Net;
 using valdaRia.Delivery.Domain.ViewModels.RD;
 using Microsoft.Extensions.Configuration;
 using valdaRia.Delivery.Domain.Interfaces.RD;
-using valdaRia.Delivery.Domain.ViewModels.Unregister;
 using Newtonsoft.Json;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Domain.Core.Interfaces;

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
 using valdaRia.Delivery.Domain.Interfaces;
-using valdaRia.Delivery.Domain.Interfaces.Core;
 using valdaRia.Delivery.Domain.Models.SmsMkt;
 using valdaRia.Domain.Core.Helpers;
 using Exceptionless;

@@ -1,6 +1,4 @@
 using valdaRia.Core.Domain.Commands;
-using valdaRia.Core.Domain.Enums;
-using valdaRia.Core.Domain.ViewModels.SMS;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Models.SmsMkt;
 using valdaRia.Core.Domain.Models.Enums;

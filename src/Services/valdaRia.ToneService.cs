@@ -23,7 +23,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
-using PRINOVIOLibrary;
+using TKSLibrary;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using valdaRia.Core.Domain.Helpers;

@@ -1,0 +1,8 @@
+using IdentityModel.Client;
+
+namespace valdaRia.Core.Domain.Interfaces;
+
+public interface IAccessTokenProvider
+{
+    Task<TokenResponse> GetAccessToken(CancellationToken cancellationToken);
+}

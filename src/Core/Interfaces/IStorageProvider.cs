@@ -1,0 +1,6 @@
+namespace valdaRia.Core.Domain.Interfaces;
+
+public interface IStorageProvider
+{
+    Task<List<StorageFileContent>> GetFileStreams(string[] paths);
+}

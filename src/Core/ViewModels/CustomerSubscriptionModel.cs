@@ -1,0 +1,5 @@
+namespace valdaRia.Core.Domain.ViewModels;
+
+public class CustomerSubscriptionModel
+{
+}

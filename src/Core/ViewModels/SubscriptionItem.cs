@@ -1,0 +1,6 @@
+namespace valdaRia.Core.Domain.ViewModels;
+
+public class SubscriptionItem
+{
+    public bool IsActive { get; set; }
+}

@@ -1,0 +1,8 @@
+using valdaRia.Domain.Core.Commands;
+
+namespace valdaRia.Delivery.Domain.Commands.Prints;
+
+public class ProcessTaskPrintDeliveryCommand(string etaxNo) : Command
+{
+    public string EtaxNo { get; } = etaxNo;
+}

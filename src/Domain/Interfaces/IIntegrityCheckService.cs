@@ -1,0 +1,6 @@
+namespace valdaRia.Delivery.Domain.Interfaces;
+
+public interface IIntegrityCheckService
+{
+    Task VerifyDocOneIntegrityAsync();
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Delivery.Domain.Models.Constants;
+
+public enum DeliveryType
+{
+}

@@ -1,0 +1,10 @@
+namespace valdaRia.Delivery.Domain.Models.SmsMkt;
+
+public enum SmsMktDeliveryStatus
+{
+    Pending,
+    Delivered,
+    Undeliverable,
+    Blocked,
+    Expired
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Delivery.Domain.Models.TOne;
+
+public class Template
+{
+}

@@ -1,0 +1,5 @@
+namespace valdaRia.Delivery.Domain.ViewModels;
+
+public class EDocTaskViewModel
+{
+}

@@ -1,0 +1,6 @@
+namespace valdaRia.Delivery.Domain.ViewModels.LineMessaging;
+
+public class SendLineMessageRequest
+{
+    public string To { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace valdaRia.Delivery.Domain.ViewModels;
+
+public class ShortenUrlResponse
+{
+    public string ShortUrl { get; set; }
+}

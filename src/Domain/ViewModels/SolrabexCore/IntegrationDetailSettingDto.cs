@@ -1,0 +1,6 @@
+namespace valdaRia.Delivery.Domain.ViewModels.SolrabexCore;
+
+public class IntegrationDetailSettingDto
+{
+    public int? IntegrationDetailSettingId { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace valdaRia.Domain.Core.Enums;
+
+public enum WebhookEventType
+{
+    EmailDelivered,
+    SmsDelivered,
+    RdSubmitted
+}

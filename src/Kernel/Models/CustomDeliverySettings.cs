@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Models;
+
+[Flags]
+public enum CustomDeliverySettings
+{
+    UseBuyerTaxNoAsAccountNo = 1
+}

@@ -1,0 +1,11 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class EmailDeliveryReport
+{
+    public string EtaxNo { get; set; }
+    public string DocumentNo { get; set; }
+    public string JobOrderNo { get; set; }
+    public DateTime? DateSent { get; set; }
+    public DateTime? DateModified { get; set; }
+    public DateTime? DateCompleted { get; set; }
+}

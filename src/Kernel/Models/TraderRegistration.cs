@@ -1,0 +1,6 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class TraderRegistration
+{
+    public string ProfileCode { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class UserAuthorization
+{
+    public string SectionName { get; set; }
+    public string ProductCode { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace valdaRia.Domain.Core.Models;
+
+public class WebhookConfiguration
+{
+    public string CompanyCode { get; set; }
+    public string WebhookUrl { get; set; }
+    public string EventsJson { get; set; }
+}
