@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using EventBus.Abstractions;
 using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Core.Domain.Models;
 using valdaRia.Delivery.Application.AccessToken;
 using valdaRia.Delivery.Application.Services;
 using valdaRia.Delivery.Domain.Events;
@@ -48,6 +49,21 @@ namespace valdaRia.Delivery.Application.Configuration
                 client.Timeout = TimeSpan.FromSeconds(10);
             });
 
+            // Every call to the document API carries the X-Api-Key header; its paths are absolute.
+            // The other clients are called with relative paths, so each takes its base address
+            // from UrlsConfig.
+            services.AddTransient<ValdaRiaTOneAuthenticationHandler>();
+            services.AddHttpClient(ValdaRiaTOneAuthenticationHandler.HttpClientName)
+                .AddHttpMessageHandler<ValdaRiaTOneAuthenticationHandler>();
+            services.AddHttpClient("WelsatixClient", (sp, client) =>
+                client.BaseAddress = new Uri(sp.GetRequiredService<IOptions<UrlsConfig>>().Value.Welsatix));
+            services.AddHttpClient("WelsatixCrmPortalClient", (sp, client) =>
+                client.BaseAddress = new Uri(sp.GetRequiredService<IOptions<UrlsConfig>>().Value.WelsatixCrmPortal));
+            services.AddHttpClient("ClientPortalClient", (sp, client) =>
+                client.BaseAddress = new Uri(sp.GetRequiredService<IOptions<UrlsConfig>>().Value.ClientPortal));
+            services.AddHttpClient("SolrabexCoreClient", (sp, client) =>
+                client.BaseAddress = new Uri(sp.GetRequiredService<IOptions<UrlsConfig>>().Value.SolrabexCore));
+
             // These two are singletons, so anything they take in must also be singleton-safe;
             // injecting a scoped service here fails scope validation.
             services.AddSingleton<ISmsMktService, SmsMktService>();
@@ -68,6 +84,8 @@ namespace valdaRia.Delivery.Application.Configuration
             services.AddScoped<ICpaSettingService, CpaSettingService>();
             services.AddScoped<IWebhookSenderService, WebhookSenderService>();
             services.AddScoped<IWebhookIntegrationService, WebhookIntegrationService>();
+            services.AddScoped<IETaxGoToneService, ValdaRiaToneService>();
+            services.AddScoped<IClientPortalService, ClientPortalService>();
 
             // One handler class serves several event types; each closed interface needs its own
             // registration for the bus to resolve it.

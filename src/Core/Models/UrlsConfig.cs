@@ -3,12 +3,16 @@ using System.Globalization;
 namespace valdaRia.Core.Domain.Models;
 
 /// <summary>
-/// ValdaRiaTOne is the absolute base address of the document API, ending with '/'. The operations
-/// build the relative paths appended to it.
+/// Base addresses of the outside HTTP APIs, each ending with '/'. ValdaRiaTOne is the document
+/// API; its operations build the relative paths appended to it.
 /// </summary>
 public class UrlsConfig
 {
     public string ValdaRiaTOne { get; set; }
+    public string Welsatix { get; set; }
+    public string WelsatixCrmPortal { get; set; }
+    public string ClientPortal { get; set; }
+    public string SolrabexCore { get; set; }
 
     public static class ValdaRiaToneOperations
     {

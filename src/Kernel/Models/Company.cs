@@ -19,4 +19,5 @@ public class Company
     public string OutputPath { get; set; }
     public string BasePath { get; set; }
     public string PdfNameFormat { get; set; }
+    public string SubDomain { get; set; }
 }

@@ -2,5 +2,6 @@ namespace valdaRia.Domain.Core.Models;
 
 public class CompanyProfile
 {
+    public Guid MainCompanyGuid { get; set; }
     public string CompanyCode { get; set; }
 }

@@ -2,6 +2,7 @@ namespace valdaRia.Domain.Core.Models;
 
 public class Product
 {
+    public string CompanyCode { get; set; }
     public string ProductCode { get; set; }
     public string TemplateNo { get; set; }
     public bool? IsActive { get; set; }

@@ -2,6 +2,7 @@ namespace valdaRia.Domain.Core.Models;
 
 public class UserAuthorization
 {
+    public string UserId { get; set; }
     public string SectionName { get; set; }
     public string ProductCode { get; set; }
 }

@@ -2,6 +2,7 @@ namespace valdaRia.Domain.Core.Models;
 
 public class WebHookActivity
 {
+    public int Id { get; set; }
     public string EtaxNo { get; set; }
     public string DocumentNo { get; set; }
     public string CompanyCode { get; set; }

@@ -1,0 +1,16 @@
+using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Domain.Core.Models;
+
+namespace valdaRia.Delivery.Data.Repositories;
+
+public class EmailDeliveryReportRepository : IEmailDeliveryReportRepository
+{
+    private readonly ValdaRiaDbContext context;
+
+    public EmailDeliveryReportRepository(ValdaRiaDbContext context)
+    {
+        this.context = context;
+    }
+
+    public IQueryable<EmailDeliveryReport> GetAll() => context.EmailDeliveryReports;
+}

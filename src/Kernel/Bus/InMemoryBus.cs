@@ -1,0 +1,22 @@
+using MediatR;
+using valdaRia.Domain.Core.Commands;
+
+namespace valdaRia.Domain.Core.Bus;
+
+/// <summary>
+/// Sends commands through MediatR to the handler registered for them.
+/// </summary>
+public class InMemoryBus : IMediatorHandler
+{
+    private readonly IMediator mediator;
+
+    public InMemoryBus(IMediator mediator)
+    {
+        this.mediator = mediator;
+    }
+
+    public Task<bool> SendCommand<T>(T command) where T : Command
+    {
+        return mediator.Send(command);
+    }
+}
