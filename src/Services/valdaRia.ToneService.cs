@@ -1077,9 +1077,9 @@ namespace valdaRia.Delivery.Application.Services
 
             if (!string.IsNullOrEmpty(searchDocFileDto.Extension))
             {
-                // The extension is upper-cased in the caller's DTO. The "XML" and "PDF" checks
-                // that follow rely on this.
-                searchDocFileDto.Extension = searchDocFileDto.Extension.ToUpper();
+                // The extension is upper-cased without its dot in the caller's DTO, so ".xml"
+                // and "XML" both become "XML". The "XML" and "PDF" checks that follow rely on this.
+                searchDocFileDto.Extension = searchDocFileDto.Extension.TrimStart('.').ToUpper();
             }
 
             // When the filter is XML, details with RD status 4009 are left out. Details with no RD

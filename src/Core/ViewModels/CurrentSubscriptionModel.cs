@@ -2,4 +2,5 @@ namespace valdaRia.Core.Domain.ViewModels;
 
 public class CurrentSubscriptionModel
 {
+    public string PlanName { get; set; }
 }

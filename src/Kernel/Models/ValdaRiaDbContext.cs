@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 
 namespace valdaRia.Domain.Core.Models;
 
@@ -21,6 +22,14 @@ public class ValdaRiaDbContext : DbContext
     public DbSet<UserAuthorization> UserAuthorizations { get; set; }
     public DbSet<WebHookActivity> WebHookActivities { get; set; }
     public DbSet<WebhookConfiguration> WebhookConfigurations { get; set; }
+
+    /// <summary>
+    /// Columns are nullable as in the scaffolded schema, whatever the entities' annotations say.
+    /// </summary>
+    protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+    {
+        configurationBuilder.Conventions.Remove<NonNullableReferencePropertyConvention>();
+    }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {

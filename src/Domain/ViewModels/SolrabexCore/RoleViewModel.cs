@@ -2,4 +2,5 @@ namespace valdaRia.Delivery.Domain.ViewModels.SolrabexCore;
 
 public class RoleViewModel
 {
+    public string Name { get; set; }
 }
