@@ -12,6 +12,7 @@ using valdaRia.Delivery.Application.AutoMappers;
 using valdaRia.Delivery.Application.Configuration.DependencyInjection;
 using valdaRia.Delivery.Application.Services;
 using valdaRia.Delivery.Data.Repositories;
+using valdaRia.Delivery.Domain.CommandHandlers;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Models.SmsMkt;
 using valdaRia.Domain.Core.Bus;
@@ -33,6 +34,7 @@ public static class DeliveryHostExtensions
         services.Configure<AppSettings>(configuration.GetSection(nameof(AppSettings)));
         services.Configure<UrlsConfig>(configuration.GetSection(nameof(UrlsConfig)));
         services.Configure<SmsMktSettings>(configuration.GetSection(nameof(SmsMktSettings)));
+        services.Configure<SmtpSettings>(configuration.GetSection(nameof(SmtpSettings)));
 
         services.AddDbContext<ValdaRiaDbContext>(options => options.UseSqlite(configuration.GetConnectionString("ValdaRia")));
         services.AddScoped<ICompanyRepository, CompanyRepository>();
@@ -60,6 +62,7 @@ public static class DeliveryHostExtensions
         services.AddSingleton<IStorageProviderFactory, S3StorageProviderFactory>();
         services.AddSingleton<IDateTimeService, DateTimeService>();
         services.AddScoped<IJobTaskDetailService, JobTaskDetailService>();
+        services.AddScoped<EDocDelivery>();
         services.AddMemoryCache();
         services.AddDistributedMemoryCache();
         // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs.

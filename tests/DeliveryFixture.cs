@@ -50,6 +50,8 @@ public sealed class DeliveryFixture : IAsyncLifetime
             {
                 ["ConnectionStrings:ValdaRia"] = $"Data Source={Path.Combine(Root, "valdaria.db")}",
                 ["AppSettings:DocOnePath"] = Folder("docone"),
+                ["AppSettings:EDocPath"] = Folder("edoc"),
+                ["SmtpSettings:PickupDirectoryLocation"] = Folder("mail"),
             })
             .Build();
         Services = BuildProvider();

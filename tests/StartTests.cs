@@ -20,6 +20,7 @@ public class StartTests(DeliveryFixture fixture)
         new SendLineMessageEvent(new SendLineMessageRequest(), "token"),
         new WebhookNotificationEvent("E1", "D1", WebhookEventType.EmailDelivered),
         new ProcessTaskRetryEmailDeliveryEvent("E1"),
+        new FileForEDocCopiedIntegrationEvent("JO1", "A1", "D1"),
         new ProcessTaskTransferRdIntegrationEvent("E1"),
         new ProcessTaskTransferRdScheduleIntegrationEvent("E1"),
         new DocOneAccessLogDownloadIntegrationEvent("SingleDownload", "127.0.0.1", [1]),

@@ -30,6 +30,7 @@ namespace valdaRia.Delivery.Application.Configuration
             await eventBus.SubscribeAsync<SendLineMessageEvent, IIntegrationEventHandler<SendLineMessageEvent>>(groupName);
             await eventBus.SubscribeAsync<WebhookNotificationEvent, IIntegrationEventHandler<WebhookNotificationEvent>>(groupName);
             await eventBus.SubscribeAsync<ProcessTaskRetryEmailDeliveryEvent, IIntegrationEventHandler<ProcessTaskRetryEmailDeliveryEvent>>(groupName);
+            await eventBus.SubscribeAsync<FileForEDocCopiedIntegrationEvent, IIntegrationEventHandler<FileForEDocCopiedIntegrationEvent>>(groupName);
             #endregion
 
             

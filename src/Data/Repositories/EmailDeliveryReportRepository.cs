@@ -13,4 +13,16 @@ public class EmailDeliveryReportRepository : IEmailDeliveryReportRepository
     }
 
     public IQueryable<EmailDeliveryReport> GetAll() => context.EmailDeliveryReports;
+
+    public async Task AddAsync(EmailDeliveryReport report)
+    {
+        context.EmailDeliveryReports.Add(report);
+        await context.SaveChangesAsync();
+    }
+
+    public async Task UpdateAsync(EmailDeliveryReport report)
+    {
+        context.EmailDeliveryReports.Update(report);
+        await context.SaveChangesAsync();
+    }
 }

@@ -9,4 +9,7 @@ public class EmailDeliveryReport
     public DateTime? DateSent { get; set; }
     public DateTime? DateModified { get; set; }
     public DateTime? DateCompleted { get; set; }
+    public string EmailAddress { get; set; }
+    public bool IsResend { get; set; }
+    public int StatusId { get; set; }
 }

@@ -17,4 +17,6 @@ public class JobTaskDetail
     public int? RdstatusId { get; set; }
     public DateTime DateCreated { get; set; }
     public DateTime DateDocument { get; set; }
+    public string EmailAddress1 { get; set; }
+    public string EmailAddress2 { get; set; }
 }
