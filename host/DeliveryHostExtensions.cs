@@ -63,6 +63,7 @@ public static class DeliveryHostExtensions
         services.AddSingleton<IDateTimeService, DateTimeService>();
         services.AddScoped<IJobTaskDetailService, JobTaskDetailService>();
         services.AddScoped<EDocDelivery>();
+        services.AddScoped<DocumentSms>();
         services.AddMemoryCache();
         services.AddDistributedMemoryCache();
         // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs.

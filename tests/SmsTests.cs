@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using StandIns;
@@ -97,22 +98,27 @@ public class SmsTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task UpdateSmsResult_gives_delivered_and_undeliverable_reports_their_result_and_polls_pending_ones_again()
+    public async Task UpdateSmsResult_gives_delivered_and_undeliverable_reports_and_rows_their_result_and_polls_pending_ones_again()
     {
-        await fixture.SeedAsync(new SmsdeliveryReport { JobOrderNo = "JO-POLL", StatusId = 1 });
         using var scope = fixture.Scope();
         var sms = scope.ServiceProvider.GetRequiredService<ISmsService>();
-        foreach (var phone in new[] { "0811111113", "0800000001", "0800000002" })
+        var phones = new[] { "0811111113", "0800000001", "0800000002" };
+        foreach (var phone in phones)
         {
+            await fixture.SeedAsync(new SmsdeliveryReport { JobOrderNo = "JO-POLL", AccountNo = "INV-" + phone, DocumentNo = "CONV-" + phone, TelNo = phone, StatusId = 1 });
             await sms.SendMessage(true, "JO-POLL", "INV-" + phone, "CONV-" + phone, phone, "VALDARIA", "Your tax invoice is ready");
         }
 
-        await sms.UpdateSmsResult();
+        Assert.Equal(2, await sms.UpdateSmsResult());
 
         var reports = fixture.Server<ToneServer>().SmsReports.Where(it => it.JobOrderNo == "JO-POLL").ToDictionary(it => it.TelNo);
         Assert.Equal((true, "ถึงมือถือแล้ว"), (reports["0811111113"].IsSuccess, reports["0811111113"].Result));
         Assert.Equal((false, "ไม่ถึงมือถือ"), (reports["0800000002"].IsSuccess, reports["0800000002"].Result));
         Assert.Null(reports["0800000001"].IsSuccess);
         Assert.Equal("0800000001", Assert.Single(await sms.GetReportIncomplete(), it => it.JobOrderNo == "JO-POLL").TelNo);
+        var rows = await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().SmsdeliveryReports.AsNoTracking().Where(it => it.JobOrderNo == "JO-POLL").ToDictionaryAsync(it => it.TelNo);
+        Assert.Equal((9999, true, "ถึงมือถือแล้ว"), (rows["0811111113"].StatusId, rows["0811111113"].IsSuccess, rows["0811111113"].Result));
+        Assert.Equal((9999, false), (rows["0800000002"].StatusId, rows["0800000002"].IsSuccess));
+        Assert.Equal(1, rows["0800000001"].StatusId);
     }
 }

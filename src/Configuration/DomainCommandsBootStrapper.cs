@@ -50,6 +50,7 @@ public static class DomainCommandsBootStrapper
         // The command type name is spelled as declared; renaming it must match the command class.
         services.AddScoped<IRequestHandler<ProcessTaskRetryEmailDeliveryCommamd, bool>, EmailDeliveryCommandHandler>();
         services.AddScoped<IRequestHandler<AddEmailDeliveryReportCommand, bool>, AddEmailDeliveryReportCommandHandler>();
+        services.AddScoped<IRequestHandler<UpdateSmsDeliveryReportCommand, bool>, UpdateSmsDeliveryReportCommandHandler>();
         
         return services;
     }

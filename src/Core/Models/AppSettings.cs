@@ -14,6 +14,7 @@ public class AppSettings
     public SolrabexShortenUrlSettings SolrabexShortenUrl { get; set; }
     public string DocOnePath { get; set; }
     public string EDocPath { get; set; }
+    public string DocumentUrl { get; set; }
 
     /// <summary>
     /// The folder of one day's output under a base path, e.g. base/20240305.

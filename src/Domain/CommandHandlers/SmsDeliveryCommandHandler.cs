@@ -1,13 +1,42 @@
 using MediatR;
 using valdaRia.Delivery.Domain.Commands.Sms;
+using valdaRia.Delivery.Domain.Models.Constants;
 
 namespace valdaRia.Delivery.Domain.CommandHandlers;
 
+/// <summary>
+/// Hands the job task's documents to its SMS EDoc task and texts each one to its buyer.
+/// </summary>
 public class SmsDeliveryCommandHandler :
     IRequestHandler<ProcessTaskSmsDeliveryCommand, bool>,
     IRequestHandler<ProcessTaskScheduleSmsDeliveryCommand, bool>
 {
-    public Task<bool> Handle(ProcessTaskSmsDeliveryCommand request, CancellationToken cancellationToken) => throw new NotSupportedException("SMS delivery events is not written yet.");
+    private readonly EDocDelivery eDocDelivery;
+    private readonly DocumentSms documentSms;
 
-    public Task<bool> Handle(ProcessTaskScheduleSmsDeliveryCommand request, CancellationToken cancellationToken) => throw new NotSupportedException("SMS delivery events is not written yet.");
+    public SmsDeliveryCommandHandler(EDocDelivery eDocDelivery, DocumentSms documentSms)
+    {
+        this.eDocDelivery = eDocDelivery;
+        this.documentSms = documentSms;
+    }
+
+    public Task<bool> Handle(ProcessTaskSmsDeliveryCommand request, CancellationToken cancellationToken) => DeliverAsync(request.EtaxNo);
+
+    public Task<bool> Handle(ProcessTaskScheduleSmsDeliveryCommand request, CancellationToken cancellationToken) => DeliverAsync(request.EtaxNo);
+
+    private async Task<bool> DeliverAsync(string etaxNo)
+    {
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms);
+        if (delivery == null)
+        {
+            return false;
+        }
+
+        var allSent = true;
+        foreach (var taskDetail in delivery.TaskDetails)
+        {
+            allSent &= await documentSms.SendAsync(delivery.JobOrderNo, taskDetail, delivery.Company, delivery.Product);
+        }
+        return allSent;
+    }
 }

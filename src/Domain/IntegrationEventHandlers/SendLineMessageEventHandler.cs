@@ -1,9 +1,17 @@
 using EventBus.Abstractions;
 using valdaRia.Delivery.Domain.Events;
+using valdaRia.Delivery.Domain.Interfaces;
 
 namespace valdaRia.Delivery.Domain.IntegrationEventHandlers;
 
 public class SendLineMessageEventHandler : IIntegrationEventHandler<SendLineMessageEvent>
 {
-    public Task Handle(SendLineMessageEvent @event) => throw new NotSupportedException("LINE push is not written yet.");
+    private readonly ILineMessageService lineMessageService;
+
+    public SendLineMessageEventHandler(ILineMessageService lineMessageService)
+    {
+        this.lineMessageService = lineMessageService;
+    }
+
+    public Task Handle(SendLineMessageEvent @event) => lineMessageService.SendPushMessageAsync(@event.Request, @event.ChannelAccessToken);
 }

@@ -12,4 +12,6 @@ public class Product
     public string BasePath { get; set; }
     public string PdfNameFormat { get; set; }
     public CustomDeliverySettings CustomDeliverySetting { get; set; }
+    public int? SmsTemplateId { get; set; }
+    public int? SmsSenderId { get; set; }
 }

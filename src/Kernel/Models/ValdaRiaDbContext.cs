@@ -18,6 +18,7 @@ public class ValdaRiaDbContext : DbContext
     public DbSet<JobTaskDetail> JobTaskDetails { get; set; }
     public DbSet<Product> Products { get; set; }
     public DbSet<SmsdeliveryReport> SmsdeliveryReports { get; set; }
+    public DbSet<TimelineHistory> TimelineHistories { get; set; }
     public DbSet<TraderRegistration> TraderRegistrations { get; set; }
     public DbSet<UserAuthorization> UserAuthorizations { get; set; }
     public DbSet<WebHookActivity> WebHookActivities { get; set; }
