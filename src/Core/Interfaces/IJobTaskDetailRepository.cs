@@ -5,4 +5,6 @@ namespace valdaRia.Core.Domain.Interfaces;
 public interface IJobTaskDetailRepository
 {
     IQueryable<JobTaskDetail> GetAll();
+
+    Task SaveChangesAsync();
 }

@@ -13,6 +13,7 @@ public class AppSettings
     public string SolrabexCoreIntegrationApiKey { get; set; }
     public SolrabexShortenUrlSettings SolrabexShortenUrl { get; set; }
     public string DocOnePath { get; set; }
+    public string RdEbXmlEndpoint { get; set; }
 
     /// <summary>
     /// The folder of one day's output under a base path, e.g. base/20240305.

@@ -13,4 +13,6 @@ public class JobTaskDetailRepository : IJobTaskDetailRepository
     }
 
     public IQueryable<JobTaskDetail> GetAll() => context.JobTaskDetails;
+
+    public Task SaveChangesAsync() => context.SaveChangesAsync();
 }
