@@ -108,6 +108,16 @@ public sealed class DeliveryFixture : IAsyncLifetime
     }
 
     /// <summary>
+    /// The SFTP server that .ci/run starts (README says how to start one by hand): its host, port,
+    /// user and the text of the user's private key, from SFTP_HOST, SFTP_PORT, SFTP_USER, SFTP_KEY.
+    /// </summary>
+    public static (string Host, int Port, string User, string PrivateKey) Sftp()
+    {
+        static string Read(string name) => Environment.GetEnvironmentVariable(name) ?? throw new InvalidOperationException($"{name} is not set: start the SFTP server as README says.");
+        return (Read("SFTP_HOST"), int.Parse(Read("SFTP_PORT")), Read("SFTP_USER"), File.ReadAllText(Read("SFTP_KEY")));
+    }
+
+    /// <summary>
     /// The bytes a download writes into the response.
     /// </summary>
     public static async Task<byte[]> ReadAsync(PushStreamResult result)

@@ -20,4 +20,9 @@ public class Company
     public string BasePath { get; set; }
     public string PdfNameFormat { get; set; }
     public string SubDomain { get; set; }
+    public string SftpHost { get; set; }
+    public int? SftpPort { get; set; }
+    public string SftpUserName { get; set; }
+    public string SftpPrivateKey { get; set; }
+    public string SftpRemoteFolder { get; set; }
 }
