@@ -159,12 +159,12 @@ namespace valdaRia.Delivery.Application.Services
                                     // has begun streaming.
                                     var file = await item;
 
-                                    // Entry name is the last three segments of the backslash-split
+                                    // Entry name is the last three segments of the '\'- or '/'-split
                                     // path: date folder, type folder and file name. For example
                                     // "...\ABC\20240131\XML\INV001.xml" becomes
                                     // "20240131/XML/INV001.xml". A path with fewer than three
-                                    // backslash-separated segments throws here.
-                                    var temp = file.Path.Split(@"\");
+                                    // segments throws here.
+                                    var temp = file.Path.Split('\\', '/');
                                     var entryName = Path.Combine(temp[temp.Length - 3], temp[temp.Length - 2], temp[temp.Length - 1]);
 
                                     var zipEntry = zipArchive.CreateEntry(entryName, CompressionLevel.NoCompression);
@@ -314,7 +314,7 @@ namespace valdaRia.Delivery.Application.Services
                         // This splits Name, not Path. For archived files both hold the full
                         // storage path. For output-folder files Name holds whatever GetFilesAsync
                         // returned, so the same three-segment rule applies to that string.
-                        var temp = file.Name.Split(@"\");
+                        var temp = file.Name.Split('\\', '/');
                         var entryName = Path.Combine(temp[temp.Length - 3], temp[temp.Length - 2], temp[temp.Length - 1]);
 
                         var zipEntry = zipArchive.CreateEntry(entryName, CompressionLevel.NoCompression);
