@@ -12,6 +12,7 @@ using valdaRia.Delivery.Application.AutoMappers;
 using valdaRia.Delivery.Application.Configuration.DependencyInjection;
 using valdaRia.Delivery.Application.Services;
 using valdaRia.Delivery.Data.Repositories;
+using valdaRia.Delivery.Domain.CommandHandlers;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Models.SmsMkt;
 using valdaRia.Domain.Core.Bus;
@@ -64,6 +65,7 @@ public static class DeliveryHostExtensions
         services.AddDistributedMemoryCache();
         // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs.
         services.AddTransient(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient());
+        services.AddScoped<DocOneFileStore>();
 
         return services.ConfigureValdaRiaDeliverySystem();
     }

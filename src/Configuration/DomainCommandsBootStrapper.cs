@@ -49,6 +49,7 @@ public static class DomainCommandsBootStrapper
         services.AddScoped<IRequestHandler<UpdateResendEmailStatusCommand, bool>, UpdateResendEmailStatusHandler>();
         // The command type name is spelled as declared; renaming it must match the command class.
         services.AddScoped<IRequestHandler<ProcessTaskRetryEmailDeliveryCommamd, bool>, EmailDeliveryCommandHandler>();
+        services.AddScoped<IRequestHandler<FixMissingDocOneFileCommand, bool>, FixMissingDocOneFileCommandHandler>();
         
         return services;
     }

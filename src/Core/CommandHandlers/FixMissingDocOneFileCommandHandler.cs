@@ -1,9 +1,31 @@
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 using valdaRia.Core.Domain.Commands;
+using valdaRia.Core.Domain.Interfaces;
+using valdaRia.Delivery.Domain.CommandHandlers;
 
 namespace valdaRia.Core.Domain.CommandHandlers;
 
+/// <summary>
+/// Stores the one document's PDF and XML in DocOne again, as ProcessTaskDocOneCommand does for a
+/// whole job task.
+/// </summary>
 public class FixMissingDocOneFileCommandHandler : IRequestHandler<FixMissingDocOneFileCommand, bool>
 {
-    public Task<bool> Handle(FixMissingDocOneFileCommand request, CancellationToken cancellationToken) => throw new NotSupportedException("DocOne integrity check is not written yet.");
+    private readonly IJobTaskDetailRepository jobTaskDetailRepository;
+    private readonly DocOneFileStore docOneFileStore;
+
+    public FixMissingDocOneFileCommandHandler(IJobTaskDetailRepository jobTaskDetailRepository, DocOneFileStore docOneFileStore)
+    {
+        this.jobTaskDetailRepository = jobTaskDetailRepository;
+        this.docOneFileStore = docOneFileStore;
+    }
+
+    public async Task<bool> Handle(FixMissingDocOneFileCommand request, CancellationToken cancellationToken)
+    {
+        var details = await jobTaskDetailRepository.GetAll().AsNoTracking()
+            .Where(it => it.EtaxNo == request.EtaxNo && it.DocumentNo == request.DocumentNo)
+            .ToListAsync(cancellationToken);
+        return await docOneFileStore.StoreAsync(details);
+    }
 }
