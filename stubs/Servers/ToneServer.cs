@@ -146,7 +146,7 @@ public class ToneServer(ToneServer.Records records)
                 .Select(it => it!.Value.Date).Distinct().OrderBy(it => it))));
         tone.MapGet("DocOneFile/info", (string companyCode, string productCode, string issueDate, string extension) => Locked(() =>
             Results.Ok(FilesOf(companyCode, productCode).Where(it => IssueDate(it)?.Date == ParseDate(issueDate) && HasExtension(it, extension)))));
-        tone.MapGet("DocOneFile/name", (string name, string companyCode, string issueDate) => Locked(() =>
+        tone.MapGet("DocOneFile/name", (string name, string companyCode, string? issueDate) => Locked(() =>
             Results.Ok(FilesOf(companyCode, null).Where(it => string.Equals(it.FileName, name, StringComparison.OrdinalIgnoreCase)
                 && (issueDate == null || IssueDate(it)?.Date == ParseDate(issueDate))))));
         tone.MapGet("DocOneFile/{id:int}", (int id, string companyCode) => Locked(() =>
