@@ -10,6 +10,14 @@ namespace valdaRia.Core.Domain.Extensions;
 /// </summary>
 public static class StringCryptoExtensions
 {
+    public static string EncryptString(this string plainText, string key)
+    {
+        using var aes = Aes.Create();
+        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));
+        var iv = RandomNumberGenerator.GetBytes(16);
+        return Base64Url.EncodeToString([.. iv, .. aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), iv)]);
+    }
+
     public static string DecryptString(this string cipherText, string key)
     {
         var bytes = Base64Url.DecodeFromChars(cipherText);
