@@ -68,6 +68,7 @@ public static class DeliveryHostExtensions
         services.AddDistributedMemoryCache();
         // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs.
         services.AddTransient(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient());
+        services.AddScoped<DocOneFileStore>();
 
         return services.ConfigureValdaRiaDeliverySystem();
     }

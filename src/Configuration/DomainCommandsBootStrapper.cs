@@ -51,6 +51,7 @@ public static class DomainCommandsBootStrapper
         services.AddScoped<IRequestHandler<ProcessTaskRetryEmailDeliveryCommamd, bool>, EmailDeliveryCommandHandler>();
         services.AddScoped<IRequestHandler<AddEmailDeliveryReportCommand, bool>, AddEmailDeliveryReportCommandHandler>();
         services.AddScoped<IRequestHandler<UpdateSmsDeliveryReportCommand, bool>, UpdateSmsDeliveryReportCommandHandler>();
+        services.AddScoped<IRequestHandler<FixMissingDocOneFileCommand, bool>, FixMissingDocOneFileCommandHandler>();
         
         return services;
     }
