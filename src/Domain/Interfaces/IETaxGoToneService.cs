@@ -46,8 +46,6 @@ public interface IETaxGoToneService
 
     Task<string> EDocGenerateJobOrderNo();
 
-    Task<EDocTask> EDocTaskGetByJobOrderNo(string jobOrderNo);
-
     Task<bool> UpdateStatusTaskByAccountNoAsync(string jobOrderNo, UpdateTaskByAccountNoDto taskAccount);
 
     Task<bool> UpdateTotalQtyTaskAsync(string jobOrderNo, UpdateTotalQtyTaskDto totalQtyTaskDto);
