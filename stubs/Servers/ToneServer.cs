@@ -133,7 +133,6 @@ public class ToneServer(ToneServer.Records records)
     public List<EDocTaskDetail> TaskDetails { get; } = new();
     public List<SmsReport> SmsReports { get; } = new();
     public List<ResendRequest> ResendRequests { get; } = new();
-    public List<DeliveryReport> DeliveryReports => records.DeliveryReports;
     public List<Certificate> Certificates => records.Certificates;
     private int jobOrderCount;
 
