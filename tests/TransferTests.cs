@@ -105,6 +105,42 @@ public class TransferTests(DeliveryFixture fixture)
         Assert.Equal("<TaxInvoice><ID>2521</ID><Revised /></TaxInvoice>", await File.ReadAllTextAsync(Path.Combine(company.SftpRemoteFolder, "20260305", "XML", "2521.xml")));
     }
 
+    [Fact]
+    public async Task Only_finished_documents_go_to_the_tax_authority_and_the_sftp_server()
+    {
+        var company = SftpCompany("C000253");
+        company.TaxId = TaxId;
+        var details = await SeedJobAsync(company, "ESF-253", "2531", "2532", "2533", "2534");
+        File.Delete(Settings.GetPdfFile(company, null, details[1]));
+        File.Delete(Settings.GetXmlFile(company, null, details[1]));
+        using (var scope = fixture.Scope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
+            (await db.JobTaskDetails.FindAsync("ESF-253", "2532"))!.StatusId = 500;
+            (await db.JobTaskDetails.FindAsync("ESF-253", "2534"))!.StatusId = 9990;
+            await db.SaveChangesAsync();
+        }
+
+        await Bus.PublishAsync(new ProcessTaskTransferRdIntegrationEvent("ESF-253"));
+        await Bus.PublishAsync(new UploadExternalSftpIntegrationEvent("ESF-253"));
+
+        Assert.Equal(new[] { "2531", "2533" }, Uploads("2531", "2532", "2533", "2534").Select(it => it.DocumentNo));
+        Assert.Equal(new int?[] { RdStatus.Sent, null, RdStatus.Sent, null }, await RdStatusesAsync("ESF-253"));
+        Assert.Equal(new[] { "20260305/PDF/INV_2531.pdf", "20260305/PDF/INV_2533.pdf", "20260305/XML/2531.xml", "20260305/XML/2533.xml" }, RemoteFiles(company));
+    }
+
+    [Fact]
+    public async Task An_unknown_job_task_a_company_without_sftp_settings_and_an_unknown_document_answer_false()
+    {
+        await SeedJobAsync(RdCompany(), "ERD-245", "2451");
+        using var scope = fixture.Scope();
+        var bus = scope.ServiceProvider.GetRequiredService<IMediatorHandler>();
+
+        Assert.False(await bus.SendCommand(new UploadExternalSftpCommand("ESF-NONE")));
+        Assert.False(await bus.SendCommand(new UploadExternalSftpCommand("ERD-245")));
+        Assert.False(await bus.SendCommand(new UploadEbXmlCommand("ERD-245", "2459")));
+    }
+
     private IEventBus Bus => fixture.Services.GetRequiredService<IEventBus>();
 
     private AppSettings Settings => fixture.Services.GetRequiredService<IOptions<AppSettings>>().Value;

@@ -15,8 +15,8 @@ namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
 /// Transfers a job task's documents to the tax authority: one UploadEbXmlIntegrationEvent per
-/// document that has no RD status yet, and each upload posts the document's XML and stores the
-/// RD status once the tax authority has taken it.
+/// finished (9999) document that has no RD status yet, and each upload posts the document's XML
+/// and stores the RD status once the tax authority has taken it.
 /// </summary>
 public class EbXmlCommandHandler :
     IRequestHandler<ProcessTaskTransferRdCommand, bool>,
@@ -50,7 +50,12 @@ public class EbXmlCommandHandler :
 
     public async Task<bool> Handle(UploadEbXmlCommand request, CancellationToken cancellationToken)
     {
-        var detail = await jobTaskDetailRepository.GetAll().FirstAsync(it => it.EtaxNo == request.EtaxNo && it.DocumentNo == request.DocumentNo, cancellationToken);
+        var detail = await jobTaskDetailRepository.GetAll().FirstOrDefaultAsync(it => it.EtaxNo == request.EtaxNo && it.DocumentNo == request.DocumentNo, cancellationToken);
+        if (detail == null)
+        {
+            return false;
+        }
+
         var company = await companyRepository.GetByCompanyCode(detail.CompanyCode);
         var product = await productRepository.GetProductDetailByCompany(detail.ProductCode, detail.CompanyCode, detail.TemplateNo);
 
@@ -75,12 +80,12 @@ public class EbXmlCommandHandler :
     public Task<bool> Handle(ProcessTaskTransferRdCustomCommand request, CancellationToken cancellationToken) => PublishUploadsAsync(request.EtaxNo, request.DocumentNos);
 
     /// <summary>
-    /// Publishes an upload for each document of the job task (only those named, when documentNos
-    /// is given) that has no RD status, so a document already sent is not sent again.
+    /// Publishes an upload for each finished (9999) document of the job task (only those named, when
+    /// documentNos is given) that has no RD status, so a document already sent is not sent again.
     /// </summary>
     private async Task<bool> PublishUploadsAsync(string etaxNo, List<string> documentNos)
     {
-        var details = jobTaskDetailRepository.GetAll().Where(it => it.EtaxNo == etaxNo && it.RdstatusId == null);
+        var details = jobTaskDetailRepository.GetAll().Where(it => it.EtaxNo == etaxNo && it.StatusId == 9999 && it.RdstatusId == null);
         if (documentNos != null)
         {
             details = details.Where(it => documentNos.Contains(it.DocumentNo));

@@ -11,8 +11,9 @@ using valdaRia.Delivery.Domain.Commands.ExternalSftp;
 namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
-/// Uploads each document's PDF and XML of a job task to the company's SFTP server, logging in with
-/// the company's private key. Each file keeps its path under the base path it was written to, so
+/// Uploads each finished (9999) document's PDF and XML of a job task to the company's SFTP server,
+/// logging in with the company's private key; an unknown job task, or a company without SFTP
+/// settings, answers false. Each file keeps its path under the base path it was written to, so
 /// the server holds {remote folder}/{yyyyMMdd}/PDF/{PDF name} and
 /// {remote folder}/{yyyyMMdd}/XML/{DocumentNo}.xml; missing folders under the remote folder are
 /// made, and a file sent again is overwritten.
@@ -38,8 +39,13 @@ public class ExternalSftpCommandHandler : IRequestHandler<UploadExternalSftpComm
     public async Task<bool> Handle(UploadExternalSftpCommand request, CancellationToken cancellationToken)
     {
         var jobTask = await jobTaskRepository.GetByIdAsync(request.EtaxNo);
-        var company = await companyRepository.GetByCompanyCode(jobTask.CompanyCode);
-        var details = await jobTaskDetailRepository.GetAll().Where(it => it.EtaxNo == request.EtaxNo).ToListAsync(cancellationToken);
+        var company = jobTask == null ? null : await companyRepository.GetByCompanyCode(jobTask.CompanyCode);
+        if (company?.SftpHost == null || company.SftpPrivateKey == null)
+        {
+            return false;
+        }
+
+        var details = await jobTaskDetailRepository.GetAll().Where(it => it.EtaxNo == request.EtaxNo && it.StatusId == 9999).ToListAsync(cancellationToken);
 
         using var privateKey = new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(company.SftpPrivateKey)));
         using var client = new SftpClient(company.SftpHost, company.SftpPort ?? 22, company.SftpUserName, privateKey);
