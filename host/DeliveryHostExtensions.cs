@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.Extensions.Options;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Delivery.Application.AutoMappers;
@@ -66,7 +67,10 @@ public static class DeliveryHostExtensions
         services.AddScoped<DocumentSms>();
         services.AddMemoryCache();
         services.AddDistributedMemoryCache();
-        // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs.
+        // LineMessageService and WelsatixService take a plain HttpClient for their absolute URLs;
+        // LINE's go to UrlsConfig:Line when it is set.
+        services.AddTransient<LinePushAddressHandler>();
+        services.AddHttpClient(Options.DefaultName).AddHttpMessageHandler<LinePushAddressHandler>();
         services.AddTransient(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient());
         services.AddScoped<DocOneFileStore>();
 

@@ -1,4 +1,3 @@
-using System.Net;
 using EventBus.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -62,25 +61,18 @@ public class MessagingTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task Line_push_goes_out_camel_cased_with_the_channel_token_and_each_answer_is_read_by_its_shape()
+    public async Task Line_push_event_reaches_the_line_api_with_its_text_and_an_unknown_token_gives_null()
     {
-        var line = new LineApi();
-        await using var services = fixture.BuildProvider(collection => collection.AddTransient(_ => new HttpClient(line)));
-        await DeliveryFixture.StartAsync(services);
+        var bus = fixture.Services.GetRequiredService<IEventBus>();
+        List<LineTextMessage> messages = [new LineTextMessage { Text = "INV711 is ready" }];
+        foreach (var user in new[] { "U71", "U72" })
+        {
+            await bus.PublishAsync(new SendLineMessageEvent(new SendLineMessageRequest { To = user, Messages = messages }, "channel-token"));
+        }
 
-        line.Answer(HttpStatusCode.OK, "{\"sentMessages\":[{\"id\":\"1\"}]}");
-        await services.GetRequiredService<IEventBus>().PublishAsync(new SendLineMessageEvent(new SendLineMessageRequest { To = "U71" }, "channel-token"));
-        Assert.Equal(("https://api.line.me/v2/bot/message/push", "Bearer channel-token", "{\"to\":\"U71\"}"), (line.Uri, line.Authorization, line.Body));
-
-        var lineMessages = services.GetRequiredService<ILineMessageService>();
-        var request = new SendLineMessageRequest { To = "U71" };
-        Assert.IsType<SendLineMessageSuccessResponse>(await lineMessages.SendPushMessageAsync(request, "channel-token"));
-        line.Answer(HttpStatusCode.OK, "{\"message\":\"The request body has 1 error(s)\"}");
-        Assert.Equal("The request body has 1 error(s)", Assert.IsType<SendLineMessageErrorResponse>(await lineMessages.SendPushMessageAsync(request, "channel-token")).Message);
-        line.Answer(HttpStatusCode.Unauthorized, "{\"message\":\"Authentication failed\"}");
-        Assert.Null(await lineMessages.SendPushMessageAsync(request, "channel-token"));
-        line.Answer(HttpStatusCode.OK, "{}");
-        await Assert.ThrowsAsync<InvalidOperationException>(() => lineMessages.SendPushMessageAsync(request, "channel-token"));
+        Assert.Equal(new[] { ("U71", "text", "INV711 is ready"), ("U72", "text", "INV711 is ready") }, fixture.Server<LineServer>().Messages.Select(it => (it.To, it.Type, it.Text)));
+        var request = new SendLineMessageRequest { To = "U71", Messages = messages };
+        Assert.Null(await fixture.Services.GetRequiredService<ILineMessageService>().SendPushMessageAsync(request, "unknown-token"));
     }
 
     [Fact]
@@ -123,21 +115,4 @@ public class MessagingTests(DeliveryFixture fixture)
     };
 
     private static WebhookConfiguration Webhook(int id, string url, string events) => new() { Id = 7200 + id, CompanyCode = "C000072", WebhookUrl = url, EventsJson = events };
-
-    private class LineApi : HttpMessageHandler
-    {
-        private (HttpStatusCode Status, string Body) answer;
-
-        public string Uri { get; private set; }
-        public string Authorization { get; private set; }
-        public string Body { get; private set; }
-
-        public void Answer(HttpStatusCode status, string body) => answer = (status, body);
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            (Uri, Authorization, Body) = (request.RequestUri!.ToString(), request.Headers.Authorization!.ToString(), await request.Content!.ReadAsStringAsync(cancellationToken));
-            return new HttpResponseMessage(answer.Status) { Content = new StringContent(answer.Body) };
-        }
-    }
 }

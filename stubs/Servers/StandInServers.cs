@@ -22,6 +22,7 @@ public static class StandInServers
         builder.Services.AddSingleton(new SolrabexServer(Section<SolrabexServer.Records>(records, "solrabex")));
         builder.Services.AddSingleton(new ShortenServer(Section<ShortenServer.Records>(records, "shorten")));
         builder.Services.AddSingleton(new R2Server(Section<R2Server.Records>(records, "r2")));
+        builder.Services.AddSingleton(new LineServer(Section<LineServer.Records>(records, "line")));
         builder.Services.AddSingleton(new HooksServer());
         builder.Services.AddSingleton(new RdServer());
 
@@ -34,6 +35,7 @@ public static class StandInServers
         app.Services.GetRequiredService<SolrabexServer>().Map(app.MapGroup("/solrabex"));
         app.Services.GetRequiredService<ShortenServer>().Map(app.MapGroup("/shorten"));
         app.Services.GetRequiredService<R2Server>().Map(app.MapGroup("/r2"));
+        app.Services.GetRequiredService<LineServer>().Map(app.MapGroup("/line"));
         app.Services.GetRequiredService<HooksServer>().Map(app.MapGroup("/hooks"));
         app.Services.GetRequiredService<RdServer>().Map(app.MapGroup("/rd"));
         return app;

@@ -13,6 +13,7 @@ public class UrlsConfig
     public string WelsatixCrmPortal { get; set; }
     public string ClientPortal { get; set; }
     public string SolrabexCore { get; set; }
+    public string Line { get; set; }
 
     public static class ValdaRiaToneOperations
     {
