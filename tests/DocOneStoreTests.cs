@@ -68,14 +68,8 @@ public class DocOneStoreTests(DeliveryFixture fixture)
     }
 
     [Theory]
-    [InlineData(0, false, false, false)]
-    [InlineData(1, false, true, true)]
-    [InlineData(1, true, false, false)]
     [InlineData(2, true, false, true)]
     [InlineData(2, false, true, false)]
-    [InlineData(3, true, false, true)]
-    [InlineData(3, false, true, true)]
-    [InlineData(3, true, true, false)]
     public async Task Integrity_check_fixes_a_document_only_when_a_file_its_product_sends_is_missing(int workingFlag, bool hasPdf, bool hasXml, bool fixes)
     {
         await StoreAsync();

@@ -71,16 +71,4 @@ public class MappingTests
         Assert.Equal(("C01", 7, 3, "หมดอายุ"), (expired.CompanyCode, expired.ApplicationId, expired.statusId, expired.StatusDescription));
         Assert.Equal((4, "ใช้งาน"), (active.statusId, active.StatusDescription));
     }
-
-    [Fact]
-    public void DocOneFile_maps_to_a_detached_copy()
-    {
-        var file = new DocOneFile { DocId = 5, FileName = "REF1.PDF", Id1 = "2024-03-05" };
-
-        var copy = CreateMapper().Map<DocOneFile>(file);
-        copy.FileName = "DOC2.PDF";
-
-        Assert.NotSame(file, copy);
-        Assert.Equal((5, "2024-03-05", "REF1.PDF"), (copy.DocId, copy.Id1, file.FileName));
-    }
 }

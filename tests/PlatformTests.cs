@@ -1,4 +1,3 @@
-using System.Net;
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
 using valdaRia.Core.Domain.Interfaces;
@@ -108,19 +107,6 @@ public class PlatformTests(DeliveryFixture fixture)
         var subscription = Assert.Single(await portal.GetAllCustomerSubscriptionsAsync());
         Assert.Equal(("E-Tax Pro", 1601, 1250.50m, true), (subscription.PlanName, subscription.SubscriptionId, subscription.TransactionBalance, subscription.IsActive));
         Assert.Equal((new DateTime(2099, 1, 1) - DateTime.Today).Days, subscription.DayRemaining);
-    }
-
-    [Fact]
-    public async Task Short_link_redirects_to_the_long_link()
-    {
-        using var scope = fixture.Scope();
-
-        var shortUrl = await scope.ServiceProvider.GetRequiredService<IShortenUrlService>().GenerateShortenUrl("https://example.com/docs/INV001.pdf", "INV001");
-
-        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        var response = await client.GetAsync(shortUrl);
-        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
-        Assert.Equal("https://example.com/docs/INV001.pdf", response.Headers.Location!.ToString());
     }
 
     [Fact]

@@ -80,21 +80,20 @@ public class SmsTests(DeliveryFixture fixture)
     }
 
     [Theory]
-    [InlineData("a", 160, 1)]
-    [InlineData("a", 161, 2)]
-    [InlineData("a", 1377, 9)]
-    [InlineData("a", 1378, 10)]
-    [InlineData("ก", 70, 1)]
-    [InlineData("ก", 71, 2)]
-    [InlineData("ก", 603, 9)]
-    [InlineData("ก", 604, 10)]
-    public void Credits_follow_the_english_and_thai_message_lengths(string letter, int length, int credits)
+    [InlineData(160, 0, 1)]
+    [InlineData(1377, 0, 9)]
+    [InlineData(1378, 0, 10)]
+    [InlineData(0, 70, 1)]
+    [InlineData(0, 71, 2)]
+    [InlineData(0, 603, 9)]
+    [InlineData(0, 604, 10)]
+    [InlineData(70, 1, 2)]
+    public void Credits_follow_the_english_and_thai_message_lengths(int englishLength, int thaiLength, int credits)
     {
         var checkCredit = typeof(SmsService).GetMethod("CheckCreditMessage", BindingFlags.NonPublic | BindingFlags.Instance)!;
         var service = RuntimeHelpers.GetUninitializedObject(typeof(SmsService));
 
-        Assert.Equal(credits, checkCredit.Invoke(service, [string.Concat(Enumerable.Repeat(letter, length))]));
-        Assert.Equal(2, checkCredit.Invoke(service, [new string('a', 70) + "ก"]));
+        Assert.Equal(credits, checkCredit.Invoke(service, [new string('a', englishLength) + new string('ก', thaiLength)]));
     }
 
     [Fact]

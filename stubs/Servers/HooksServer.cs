@@ -1,6 +1,6 @@
 // Stand-in for webhook receivers: records every post to a receiver name. The "failures" query
 // value of the receiver's URL tells it how many first posts to answer with 500 before it answers
-// 200, so retries can be seen. A GET lists what a receiver was sent.
+// 200, so retries can be seen.
 namespace StandIns;
 
 public class HooksServer
@@ -19,14 +19,6 @@ public class HooksServer
                 var status = Posts.Count(it => it.Receiver == receiver) < (failures ?? 0) ? 500 : 200;
                 Posts.Add(new Post(receiver, body, status));
                 return Results.Text(status == 200 ? "received" : "failed", statusCode: status);
-            }
-        });
-
-        hooks.MapGet("{receiver}", (string receiver) =>
-        {
-            lock (Posts)
-            {
-                return Results.Ok(Posts.Where(it => it.Receiver == receiver).ToList());
             }
         });
     }

@@ -14,8 +14,6 @@ public interface IDocOneService
 
     Task<FileManagerResponse> Search(FileManagerDirectoryContent model, ISystemUser systemUser);
 
-    string GetPathFile(DocOneFile docOneFile);
-
     Task<DocOneFile> GetDocOneFileAsync(JobTaskDetail taskDetail, string pdfNameFormat, string companyCode);
 
     Task<DocOneFileInfoResponse> GetDocOneFileInfoById(int docId, string customerCode);
