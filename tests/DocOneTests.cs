@@ -135,6 +135,20 @@ public class DocOneTests(DeliveryFixture fixture)
     }
 
     [Fact]
+    public async Task Folders_download_as_Read_lists_them_with_the_files_of_their_own_dates()
+    {
+        using var scope = await ArchiveAsync();
+        var (docOne, user) = Services(scope);
+        async Task<string[]> DownloadAsync(string path, string name) =>
+            (await EntriesAsync(await docOne.Download(path, [name], user, "10.5.8.1", (await ReadAsync(scope, path)).Files.Single(it => it.Name == name)))).Select(it => it.Item1).ToArray();
+
+        Assert.Equal(new[] { "INV_A1.pdf", "A1.xml", "INV_A2.pdf" }, await DownloadAsync("/E-Invoice/", "2026"));
+        Assert.Equal(new[] { "INV_A1.pdf", "A1.xml" }, await DownloadAsync("/E-Invoice/2026/", "03"));
+        Assert.Equal("05", Assert.Single((await ReadAsync(scope, "/E-Receipt/2026/03/")).Files).Name);
+        Assert.Equal((await ReadAsync(scope, "/E-Receipt/2026/03/05/XML/")).Files.Select(it => it.Name), await DownloadAsync("/E-Receipt/2026/03/05/", "XML"));
+    }
+
+    [Fact]
     public async Task Copy_create_delete_move_and_rename_are_not_offered()
     {
         using var scope = await ArchiveAsync();
@@ -188,7 +202,8 @@ public class DocOneTests(DeliveryFixture fixture)
 
     /// <summary>
     /// Company C000501 whose user U501 may see two sections, and its DocOne records on the
-    /// document API with their files in the DocOne folder (INV_A3.pdf has none).
+    /// document API with their files in the DocOne folder (INV_A3.pdf has none; RCT_B2.xml, issued
+    /// on 03-04, is of the 03-05 cycle).
     /// </summary>
     private async Task<IServiceScope> ArchiveAsync()
     {
@@ -205,12 +220,13 @@ public class DocOneTests(DeliveryFixture fixture)
                 Record(5010002, "A1.xml", "2026-03-05", 512, "P501", "<a1/>"),
                 Record(5010003, "INV_A2.pdf", "2026-04-10", 2048, "P501", "second pdf"),
                 Record(5010004, "INV_A3.pdf", "2026-04-10", 512, "P501", null),
-                Record(5010005, "RCT_B1.pdf", "2026-03-05", 100, "P502", "receipt")]);
+                Record(5010005, "RCT_B1.pdf", "2026-03-05", 100, "P502", "receipt"),
+                Record(5010006, "RCT_B2.xml", "2026-03-04", 200, "P502", "<b2/>", new DateTime(2026, 3, 5))]);
         }
         return fixture.Scope("C000501", "U501");
     }
 
-    private ToneServer.DocOneFile Record(int docId, string fileName, string issueDate, int size, string productCode, string content)
+    private ToneServer.DocOneFile Record(int docId, string fileName, string issueDate, int size, string productCode, string content, DateTime? cycle = null)
     {
         var date = DateTime.Parse(issueDate);
         if (content != null)
@@ -218,7 +234,7 @@ public class DocOneTests(DeliveryFixture fixture)
             var folder = Path.Combine(fixture.Configuration["AppSettings:DocOnePath"], "C000501", date.ToString("yyyyMMdd"), Path.GetExtension(fileName).TrimStart('.').ToUpper());
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(folder).FullName, fileName), content);
         }
-        return new ToneServer.DocOneFile { DocId = docId, FileName = fileName, Id1 = issueDate, Id3 = size.ToString(), DateCycle = date, DateCreated = date, CustomerCode = "C000501", ProductCode = productCode, AccountName = $"Buyer {docId}" };
+        return new ToneServer.DocOneFile { DocId = docId, FileName = fileName, Id1 = issueDate, Id3 = size.ToString(), DateCycle = cycle ?? date, DateCreated = date, CustomerCode = "C000501", ProductCode = productCode, AccountName = $"Buyer {docId}" };
     }
 
     private static (IDocOneService DocOne, ISystemUser User) Services(IServiceScope scope) =>

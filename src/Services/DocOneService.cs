@@ -207,7 +207,7 @@ namespace valdaRia.Delivery.Application.Services
                     result.CWD = GetFolderContent(productCode, 0, company.DateCreated, company.DateCreated, "\\", issueFolders != null, false);
                     foreach (var issueFolder in issueFolders.OrderBy(o => o.Key))
                     {
-                        result.Files.Add(GetFileContent(issueFolder.Key, 0, issueFolder.Value, issueFolder.Value, $"\\{productCode}\\", true, false));
+                        result.Files.Add(GetFileContent(issueFolder.Key, 0, issueFolder.Value, issueFolder.Value, $"\\{sectionName}\\", true, false));
                     }
                 }
             }
@@ -911,13 +911,14 @@ namespace valdaRia.Delivery.Application.Services
                 }
                 else if (pathSplit.Length == 4 && !string.IsNullOrEmpty(pathSplit[2])) //DocOne/E-INVOICE/yyyy
                 {
-                    // At the year level only the year is passed as DateCycle. At the month level
-                    // no date filter is added, so the whole product is returned.
+                    // At the year level only the year is passed as DateCycle, and at the month
+                    // level the year and month (yyyy-MM).
                     docFilter.DateCycle = pathSplit[2];
                     files = await valdaRiaToneService.DocFileFilter(docFilter);
                 }
                 else if (pathSplit.Length == 5 && !string.IsNullOrEmpty(pathSplit[2]) && !string.IsNullOrEmpty(pathSplit[3])) //DocOne/E-INVOICE/yyyy/MM
                 {
+                    docFilter.DateCycle = $"{pathSplit[2]}-{pathSplit[3]}";
                     files = await valdaRiaToneService.DocFileFilter(docFilter);
                 }
                 else if (pathSplit.Length == 6 && !string.IsNullOrEmpty(pathSplit[2]) && !string.IsNullOrEmpty(pathSplit[3]) && !string.IsNullOrEmpty(pathSplit[4])) //DocOne/E-INVOICE/yyyy/MM/dd

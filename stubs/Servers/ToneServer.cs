@@ -141,11 +141,14 @@ public class ToneServer(ToneServer.Records records)
         tone.AddEndpointFilter(async (context, next) =>
             context.HttpContext.Request.Headers["X-Api-Key"] == records.ApiKey ? await next(context) : Results.Unauthorized());
 
+        // The file manager's folders show the DocOne cycle day, as the client's local variant reads
+        // them (JobTask.DateCycle, DocOne_ReadV2 @dateCycle) and as its folder filter asks for
+        // them: the "issue date" of these two calls is a record's DateCycle, not its Id1.
         tone.MapGet("DocOneFile/issue-date", (string companyCode, string productCode, string date) => Locked(() =>
-            Results.Ok(FilesOf(companyCode, productCode).Select(IssueDate).Where(it => it.HasValue && InPeriod(it.Value, date))
-                .Select(it => it!.Value.Date).Distinct().OrderBy(it => it))));
+            Results.Ok(FilesOf(companyCode, productCode).Select(it => it.DateCycle.Date).Where(it => InPeriod(it, date))
+                .Distinct().OrderBy(it => it))));
         tone.MapGet("DocOneFile/info", (string companyCode, string productCode, string issueDate, string extension) => Locked(() =>
-            Results.Ok(FilesOf(companyCode, productCode).Where(it => IssueDate(it)?.Date == ParseDate(issueDate) && HasExtension(it, extension)))));
+            Results.Ok(FilesOf(companyCode, productCode).Where(it => it.DateCycle.Date == ParseDate(issueDate) && HasExtension(it, extension)))));
         tone.MapGet("DocOneFile/name", (string name, string companyCode, string? issueDate) => Locked(() =>
             Results.Ok(FilesOf(companyCode, null).Where(it => string.Equals(it.FileName, name, StringComparison.OrdinalIgnoreCase)
                 && (issueDate == null || IssueDate(it)?.Date == ParseDate(issueDate))))));
