@@ -31,6 +31,7 @@ public class DocOneStoreTests(DeliveryFixture fixture)
             new Product { CompanyCode = "C000503", ProductCode = "P503", TemplateNo = "T1", IsDocOne = false });
         Write(Path.Combine(store, "C000503", "20260201", "XML", "D1.xml"), "<d1/>");
         Write(Path.Combine(store, "C000503", "20260201", "PDF", "INV_D1.pdf"), "d1 pdf");
+        Write(Path.Combine(store, "C000503", "20260201", "PDF", "T02_STRAY.pdf"), "no record");
         Write(Path.Combine(output, "Daily", "20260202", "PDF", "INV_D2.pdf"), "d2 pdf");
         var files = fixture.Server<ToneServer>().Files;
         if (!files.Any(it => it.DocId == 5030001))

@@ -367,7 +367,7 @@ namespace valdaRia.Delivery.Application.Services
 
                     var temp = await valdaRiaToneService.GetFileInfoByName(systemUser.CompanyCode, fileName, date.ToString("yyyy-MM-dd"));
 
-                    if (temp != null)
+                    if (temp != null && temp.Any())
                     {
                         docOneFiles.AddRange(temp);
 
