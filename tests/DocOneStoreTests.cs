@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using StandIns;
+using valdaRia.Core.Domain.Commands;
 using valdaRia.Core.Domain.Helpers;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
@@ -92,7 +93,22 @@ public class DocOneStoreTests(DeliveryFixture fixture)
 
         await scope.ServiceProvider.GetRequiredService<IIntegrityCheckService>().VerifyDocOneIntegrityAsync();
 
-        Assert.Equal(before + (fixes ? 2 : 0), files.Count(it => it.ProductCode == productCode));
+        Assert.Equal(before + (fixes ? 1 : 0), files.Count(it => it.ProductCode == productCode));
+    }
+
+    [Fact]
+    public async Task Fix_stores_only_the_expected_files_missing_from_docone()
+    {
+        await StoreAsync();
+        var detail = await DocumentAsync("C000508", "P508", 2, "E508", "J1", 9999);
+        File.Delete(Path.Combine(fixture.Folder("output-C000508"), detail.DateCreated.ToString("yyyyMMdd"), "PDF", "INV_J1.pdf"));
+        using var scope = fixture.Scope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediatorHandler>();
+
+        Assert.True(await mediator.SendCommand(new FixMissingDocOneFileCommand("E508", "J1")));
+        Assert.True(await mediator.SendCommand(new FixMissingDocOneFileCommand("E508", "J1")));
+
+        Assert.Equal("J1.xml", Assert.Single(fixture.Server<ToneServer>().Files, it => it.CustomerCode == "C000508").FileName);
     }
 
     [Fact]

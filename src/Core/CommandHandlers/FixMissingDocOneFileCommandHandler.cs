@@ -7,8 +7,8 @@ using valdaRia.Delivery.Domain.CommandHandlers;
 namespace valdaRia.Core.Domain.CommandHandlers;
 
 /// <summary>
-/// Stores the one document's PDF and XML in DocOne again, as ProcessTaskDocOneCommand does for a
-/// whole job task.
+/// Stores those of the one document's expected files (its product's WorkingFlag) that DocOne does
+/// not hold yet, as ProcessTaskDocOneCommand stores a whole job task.
 /// </summary>
 public class FixMissingDocOneFileCommandHandler : IRequestHandler<FixMissingDocOneFileCommand, bool>
 {
@@ -26,6 +26,6 @@ public class FixMissingDocOneFileCommandHandler : IRequestHandler<FixMissingDocO
         var details = await jobTaskDetailRepository.GetAll().AsNoTracking()
             .Where(it => it.EtaxNo == request.EtaxNo && it.DocumentNo == request.DocumentNo)
             .ToListAsync(cancellationToken);
-        return await docOneFileStore.StoreAsync(details);
+        return await docOneFileStore.StoreMissingAsync(details);
     }
 }
