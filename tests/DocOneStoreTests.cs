@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using StandIns;
+using valdaRia.Core.Domain.Commands;
 using valdaRia.Core.Domain.Helpers;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.Models;
@@ -31,6 +32,7 @@ public class DocOneStoreTests(DeliveryFixture fixture)
             new Product { CompanyCode = "C000503", ProductCode = "P503", TemplateNo = "T1", IsDocOne = false });
         Write(Path.Combine(store, "C000503", "20260201", "XML", "D1.xml"), "<d1/>");
         Write(Path.Combine(store, "C000503", "20260201", "PDF", "INV_D1.pdf"), "d1 pdf");
+        Write(Path.Combine(store, "C000503", "20260201", "PDF", "T02_STRAY.pdf"), "no record");
         Write(Path.Combine(output, "Daily", "20260202", "PDF", "INV_D2.pdf"), "d2 pdf");
         var files = fixture.Server<ToneServer>().Files;
         if (!files.Any(it => it.DocId == 5030001))
@@ -85,7 +87,22 @@ public class DocOneStoreTests(DeliveryFixture fixture)
 
         await scope.ServiceProvider.GetRequiredService<IIntegrityCheckService>().VerifyDocOneIntegrityAsync();
 
-        Assert.Equal(before + (fixes ? 2 : 0), files.Count(it => it.ProductCode == productCode));
+        Assert.Equal(before + (fixes ? 1 : 0), files.Count(it => it.ProductCode == productCode));
+    }
+
+    [Fact]
+    public async Task Fix_stores_only_the_expected_files_missing_from_docone()
+    {
+        await StoreAsync();
+        var detail = await DocumentAsync("C000508", "P508", 2, "E508", "J1", 9999);
+        File.Delete(Path.Combine(fixture.Folder("output-C000508"), detail.DateCreated.ToString("yyyyMMdd"), "PDF", "INV_J1.pdf"));
+        using var scope = fixture.Scope();
+        var mediator = scope.ServiceProvider.GetRequiredService<IMediatorHandler>();
+
+        Assert.True(await mediator.SendCommand(new FixMissingDocOneFileCommand("E508", "J1")));
+        Assert.True(await mediator.SendCommand(new FixMissingDocOneFileCommand("E508", "J1")));
+
+        Assert.Equal("J1.xml", Assert.Single(fixture.Server<ToneServer>().Files, it => it.CustomerCode == "C000508").FileName);
     }
 
     [Fact]
