@@ -40,7 +40,7 @@ public class EDocTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task Print_and_email_deliveries_hand_the_documents_to_their_EDoc_tasks_and_a_retry_mails_the_failed_ones()
+    public async Task Print_and_email_deliveries_hand_the_documents_to_their_EDoc_tasks_and_a_retry_mails_and_marks_the_failed_ones()
     {
         await SeedJobTaskAsync("C000061", "E61", ("INV611", Cycle), ("INV612", Cycle));
         var bus = fixture.Services.GetRequiredService<IEventBus>();
@@ -69,11 +69,13 @@ public class EDocTests(DeliveryFixture fixture)
             (await db.EmailDeliveryReports.FirstAsync(it => it.EtaxNo == "E61" && it.DocumentNo == "INV612")).StatusId = EmailDeliveryStatus.Failed;
             await db.SaveChangesAsync();
         }
+        await fixture.SeedAsync(new EmailDeliveryReport { EtaxNo = "E61", DocumentNo = "INV612", EmailAddress = "other-612@example.com", DateSent = ZonedDateTimeHelper.Now.AddMinutes(1), StatusId = EmailDeliveryStatus.Waiting });
+        await bus.PublishAsync(new ProcessTaskRetryEmailDeliveryEvent("E61"));
         await bus.PublishAsync(new ProcessTaskRetryEmailDeliveryEvent("E61"));
 
-        var retried = (await Reports("E61")).Single(it => it.DocumentNo == "INV612");
-        Assert.Equal(EmailDeliveryStatus.Sent, retried.StatusId);
-        Assert.NotNull(retried.DateCompleted);
+        var retried = (await Reports("E61")).Where(it => it.DocumentNo == "INV612").ToList();
+        Assert.Equal(new[] { EmailDeliveryStatus.Sent, EmailDeliveryStatus.Waiting }, retried.Select(it => it.StatusId));
+        Assert.NotNull(retried[0].DateCompleted);
         Assert.Contains("Resent: e-Tax document INV612", Mail("buyer-INV612@example.com"));
     }
 

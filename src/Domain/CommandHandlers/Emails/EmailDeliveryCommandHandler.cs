@@ -45,7 +45,7 @@ public class EmailDeliveryCommandHandler :
         foreach (var report in failedReports)
         {
             var sent = await jobTaskDetailService.SendDocumentToBuyer(report.EtaxNo, report.DocumentNo, report.EmailAddress, resendRequested: true);
-            await bus.SendCommand(new UpdateResendEmailStatusCommand(report.EtaxNo, report.DocumentNo, sent ? EmailDeliveryStatus.Sent : EmailDeliveryStatus.Failed));
+            await bus.SendCommand(new UpdateResendEmailStatusCommand(report.Id, sent ? EmailDeliveryStatus.Sent : EmailDeliveryStatus.Failed));
             allSent &= sent;
         }
         return allSent;

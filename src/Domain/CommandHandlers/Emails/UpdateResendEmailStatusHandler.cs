@@ -8,7 +8,7 @@ using ZonedDateTime;
 namespace valdaRia.Delivery.Domain.CommandHandlers.Emails;
 
 /// <summary>
-/// Sets the status of the document's latest e-mail report; a sent one is completed.
+/// Sets the status of the e-mail report with the given id; a sent one is completed.
 /// </summary>
 public class UpdateResendEmailStatusHandler : IRequestHandler<UpdateResendEmailStatusCommand, bool>
 {
@@ -21,10 +21,7 @@ public class UpdateResendEmailStatusHandler : IRequestHandler<UpdateResendEmailS
 
     public async Task<bool> Handle(UpdateResendEmailStatusCommand request, CancellationToken cancellationToken)
     {
-        var report = await emailDeliveryReportRepository.GetAll()
-            .Where(it => it.EtaxNo == request.EtaxNo && it.DocumentNo == request.DocumentNo)
-            .OrderByDescending(it => it.DateSent)
-            .FirstOrDefaultAsync(cancellationToken);
+        var report = await emailDeliveryReportRepository.GetAll().FirstOrDefaultAsync(it => it.Id == request.Id, cancellationToken);
         if (report == null)
         {
             return false;

@@ -2,9 +2,8 @@ using valdaRia.Domain.Core.Commands;
 
 namespace valdaRia.Delivery.Domain.Commands.Emails;
 
-public class UpdateResendEmailStatusCommand(string etaxNo, string documentNo, int statusId) : Command
+public class UpdateResendEmailStatusCommand(int id, int statusId) : Command
 {
-    public string EtaxNo { get; } = etaxNo;
-    public string DocumentNo { get; } = documentNo;
+    public int Id { get; } = id;
     public int StatusId { get; } = statusId;
 }
