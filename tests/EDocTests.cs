@@ -91,7 +91,7 @@ public class EDocTests(DeliveryFixture fixture)
         Assert.Contains("name=388_INV641.pdf", mail);
         Assert.Contains(Convert.ToBase64String("pdf INV641"u8.ToArray()), mail);
         var report = Assert.Single(await Reports("E64"));
-        Assert.Equal((null, EmailDeliveryStatus.Sent, false), (report.JobOrderNo, report.StatusId, report.IsResend));
+        Assert.Equal((null, EmailDeliveryStatus.Sent, false, report.DateSent), (report.JobOrderNo, report.StatusId, report.IsResend, report.DateCompleted));
         Assert.False(await scope.ServiceProvider.GetRequiredService<IMediatorHandler>().SendCommand(new SendAllEmailCommand("E-NONE")));
     }
 

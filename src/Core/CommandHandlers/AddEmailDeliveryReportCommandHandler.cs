@@ -11,7 +11,8 @@ namespace valdaRia.Core.Domain.CommandHandlers;
 
 /// <summary>
 /// Records a mail of a job task's document. A mail with a job order number goes out through the
-/// document API's EDoc task later, so it waits; one without was already sent directly.
+/// document API's EDoc task later, so it waits; one without was already sent directly, so it is
+/// completed.
 /// </summary>
 public class AddEmailDeliveryReportCommandHandler : IRequestHandler<AddEmailDeliveryReportCommand, bool>
 {
@@ -41,6 +42,7 @@ public class AddEmailDeliveryReportCommandHandler : IRequestHandler<AddEmailDeli
         report.IsResend = request.IsResend;
         report.StatusId = request.JobOrderNo == null ? EmailDeliveryStatus.Sent : EmailDeliveryStatus.Waiting;
         report.DateSent = ZonedDateTimeHelper.Now;
+        report.DateCompleted = report.StatusId == EmailDeliveryStatus.Sent ? report.DateSent : null;
         await emailDeliveryReportRepository.AddAsync(report);
         return true;
     }
