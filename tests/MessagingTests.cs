@@ -20,7 +20,7 @@ namespace valdaRia.Delivery.Tests;
 public class MessagingTests(DeliveryFixture fixture)
 {
     [Fact]
-    public async Task Sms_delivery_texts_each_document_a_short_link_to_its_customer_key_and_records_the_reports()
+    public async Task Sms_delivery_texts_each_document_a_short_link_to_its_customer_key_and_records_the_reports_and_nothing_without_its_link()
     {
         var pdf = Path.Combine(fixture.Folder("docone71"), "388_INV711.pdf");
         await File.WriteAllTextAsync(pdf, "pdf INV711");
@@ -49,13 +49,19 @@ public class MessagingTests(DeliveryFixture fixture)
             var file = await scope.ServiceProvider.GetRequiredService<IDocOneService>().GetFileByCustomerKey("acme71", link.Split('/').Last());
             Assert.Equal("pdf INV711", System.Text.Encoding.UTF8.GetString(file.Stream));
             var rows = await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().SmsdeliveryReports.Where(it => it.JobOrderNo == task.JobOrderNo).ToListAsync();
-            Assert.Equal(new[] { "0811111171", "12345" }, rows.Select(it => it.TelNo).Order());
+            Assert.Equal(new[] { ("0811111171", 1, (bool?)null, (string)null), ("12345", 9999, false, "หมายเลขโทรศัพท์ไม่ถูกต้อง") },
+                rows.OrderBy(it => it.TelNo).Select(it => (it.TelNo, it.StatusId, it.IsSuccess, it.Result)));
         }
         Assert.Equal("หมายเลขโทรศัพท์ไม่ถูกต้อง", Assert.Single(tone.SmsReports, it => it.TelNo == "12345" && it.JobOrderNo == task.JobOrderNo).Result);
 
         using (var scope = fixture.Scope())
         {
-            await scope.ServiceProvider.GetRequiredService<IMediatorHandler>().SendCommand(new SendAllSmsCommand("E71"));
+            Assert.False(await scope.ServiceProvider.GetRequiredService<IMediatorHandler>().SendCommand(new SendAllSmsCommand("E71")));
+        }
+        await using (var refused = fixture.BuildProvider(services => services.Configure<valdaRia.Core.Domain.Models.AppSettings>(settings => settings.SolrabexShortenUrl.Key = "refused")))
+        using (var scope = refused.CreateScope())
+        {
+            Assert.False(await scope.ServiceProvider.GetRequiredService<IMediatorHandler>().SendCommand(new SendAllSmsCommand("E71")));
         }
         Assert.Equal(2, fixture.Server<SmsMktServer>().Messages.Count(it => it.Phone == "0811111171"));
         Assert.Contains(tone.SmsReports, it => it.JobOrderNo == "JO-E71" && it.TelNo == "0811111171");

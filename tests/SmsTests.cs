@@ -49,7 +49,7 @@ public class SmsTests(DeliveryFixture fixture)
     {
         using var scope = fixture.Scope();
 
-        Assert.True(await scope.ServiceProvider.GetRequiredService<ISmsService>()
+        Assert.NotNull(await scope.ServiceProvider.GetRequiredService<ISmsService>()
             .SendMessage(true, "JO-SMS-1", "INV-1", "CONV-1", "0811111111", "VALDARIA", new string('a', 161)));
 
         var report = fixture.Server<ToneServer>().SmsReports.Single(it => it.JobOrderNo == "JO-SMS-1");

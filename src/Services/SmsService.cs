@@ -34,10 +34,10 @@ public class SmsService : ISmsService
     }
 
     /// <summary>
-    /// Always writes a report row, even on failure; returns false only when that row cannot be
-    /// stored.
+    /// Always writes a report row, even on failure; returns that row as stored, or null when it
+    /// cannot be stored.
     /// </summary>
-    public async Task<bool> SendMessage(bool isValidate, string jobOrderNo, string documentNo, string conversationId, string telephoneNumber, string senderName, string message)
+    public async Task<EDocSmsreport> SendMessage(bool isValidate, string jobOrderNo, string documentNo, string conversationId, string telephoneNumber, string senderName, string message)
     {
         var eDocSmsReport = new EDocSmsreport()
         {
@@ -116,10 +116,7 @@ public class SmsService : ISmsService
         }
 
         var updateSms = await valdaRiaToneService.InsertSmsReport(eDocSmsReport);
-        if(updateSms == null)
-            return false;
-
-        return true;
+        return updateSms;
     }
 
     /// <summary>

@@ -35,8 +35,9 @@ public class DocumentSms
 
     /// <summary>
     /// The customer key is the company code, the issue date as yyMMdd and the DocOne id, encrypted
-    /// with the company's hash key. False when the template, the sender name or the document's
-    /// DocOne file is not found, or the SMS report cannot be stored.
+    /// with the company's hash key. False when the template, the sender name, the document's
+    /// DocOne file or its short link is not found, the message is not sent, or the SMS report
+    /// cannot be stored. A message not sent is stored finished with its failure text.
     /// </summary>
     public async Task<bool> SendAsync(string jobOrderNo, JobTaskDetail taskDetail, Company company, Product product)
     {
@@ -50,9 +51,15 @@ public class DocumentSms
 
         var customerKey = (company.CompanyCode + taskDetail.DateDocument.ToString("yyMMdd") + docOneFile.DocId).EncryptString(company.HashKey);
         var link = await shortenUrlService.GenerateShortenUrl(string.Format(appSettingsOptions.Value.DocumentUrl, company.SubDomain, customerKey), taskDetail.DocumentNo);
+        if (link == null)
+        {
+            return false;
+        }
+
         var message = StringFormatHelper.FormatFileName(template.Body.Replace("{{Link}}", link), taskDetail);
         var isValidate = taskDetail.SmstelNo != null && Regex.IsMatch(taskDetail.SmstelNo, @"^0\d{9}$");
-        if (!await smsService.SendMessage(isValidate, jobOrderNo, taskDetail.DocumentNo, taskDetail.ConversationId, taskDetail.SmstelNo, sender.SenderName, message))
+        var report = await smsService.SendMessage(isValidate, jobOrderNo, taskDetail.DocumentNo, taskDetail.ConversationId, taskDetail.SmstelNo, sender.SenderName, message);
+        if (report == null)
         {
             return false;
         }
@@ -63,9 +70,12 @@ public class DocumentSms
             AccountNo = taskDetail.DocumentNo,
             DocumentNo = taskDetail.ConversationId,
             TelNo = taskDetail.SmstelNo,
-            StatusId = SmsDeliveryReportStatus.Waiting
+            StatusId = report.IsSuccess == false ? SmsDeliveryReportStatus.Finished : SmsDeliveryReportStatus.Waiting,
+            IsSuccess = report.IsSuccess,
+            Result = report.Result,
+            DateCompleted = report.DateResult
         });
         await valdaRiaDbContext.SaveChangesAsync();
-        return true;
+        return report.IsSuccess != false;
     }
 }

@@ -5,7 +5,8 @@ using valdaRia.Delivery.Domain.Models.Constants;
 namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
-/// Hands the job task's documents to its SMS EDoc task and texts each one to its buyer.
+/// Hands the job task's documents to its SMS EDoc task and texts each one to its buyer; answers
+/// whether all were sent.
 /// </summary>
 public class SmsDeliveryCommandHandler :
     IRequestHandler<ProcessTaskSmsDeliveryCommand, bool>,

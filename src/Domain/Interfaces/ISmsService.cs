@@ -4,7 +4,7 @@ namespace valdaRia.Delivery.Domain.Interfaces;
 
 public interface ISmsService
 {
-    Task<bool> SendMessage(bool isValidate, string jobOrderNo, string documentNo, string conversationId, string telephoneNumber, string senderName, string message);
+    Task<EDocSmsreport> SendMessage(bool isValidate, string jobOrderNo, string documentNo, string conversationId, string telephoneNumber, string senderName, string message);
 
     Task<int> UpdateSmsResult();
 
