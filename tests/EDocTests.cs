@@ -3,6 +3,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
 using valdaRia.Delivery.Domain.Commands.Emails;
+using valdaRia.Delivery.Domain.Commands.Prints;
+using valdaRia.Delivery.Domain.Commands.Sms;
 using valdaRia.Delivery.Domain.IntegrationEvents;
 using valdaRia.Delivery.Domain.Events;
 using valdaRia.Delivery.Domain.Interfaces;
@@ -40,14 +42,17 @@ public class EDocTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task Print_and_email_deliveries_hand_the_documents_to_their_EDoc_tasks_and_a_retry_mails_and_marks_the_failed_ones()
+    public async Task Print_and_email_deliveries_hand_the_documents_to_their_EDoc_tasks_once_and_a_retry_mails_and_marks_the_failed_ones()
     {
         await SeedJobTaskAsync("C000061", "E61", ("INV611", Cycle), ("INV612", Cycle));
         var bus = fixture.Services.GetRequiredService<IEventBus>();
         await bus.SubscribeAsync<ProcessTaskEmailDeliveryIntegrationEvent, IIntegrationEventHandler<ProcessTaskEmailDeliveryIntegrationEvent>>("-Delivery");
 
-        await bus.PublishAsync(new ProcessTaskPrintDeliveryIntegrationEvent("E61"));
-        await bus.PublishAsync(new ProcessTaskEmailDeliveryIntegrationEvent("E61"));
+        for (var run = 0; run < 2; run++)
+        {
+            await bus.PublishAsync(new ProcessTaskPrintDeliveryIntegrationEvent("E61"));
+            await bus.PublishAsync(new ProcessTaskEmailDeliveryIntegrationEvent("E61"));
+        }
 
         var tone = fixture.Server<ToneServer>();
         foreach (var type in new[] { DeliveryType.Print, DeliveryType.Email })
@@ -93,6 +98,26 @@ public class EDocTests(DeliveryFixture fixture)
         var report = Assert.Single(await Reports("E64"));
         Assert.Equal((null, EmailDeliveryStatus.Sent, false, report.DateSent), (report.JobOrderNo, report.StatusId, report.IsResend, report.DateCompleted));
         Assert.False(await scope.ServiceProvider.GetRequiredService<IMediatorHandler>().SendCommand(new SendAllEmailCommand("E-NONE")));
+    }
+
+    [Fact]
+    public async Task Deliveries_leave_out_a_document_without_its_pdf_and_create_no_sms_task_without_its_template()
+    {
+        await SeedJobTaskAsync("C000062", "E62", ("INV621", Cycle), ("INV622", Cycle));
+        File.Delete(Path.Combine(fixture.Root, "out-C000062", "20260305", "PDF", "388_INV621.pdf"));
+        using var scope = fixture.Scope();
+        var bus = scope.ServiceProvider.GetRequiredService<IMediatorHandler>();
+
+        Assert.True(await bus.SendCommand(new ProcessTaskPrintDeliveryCommand("E62")));
+        Assert.True(await bus.SendCommand(new ProcessTaskEmailDeliveryCommand("E62")));
+        Assert.False(await bus.SendCommand(new ProcessTaskSmsDeliveryCommand("E62")));
+
+        var tone = fixture.Server<ToneServer>();
+        var tasks = tone.Tasks.Where(it => it.CustomerCode == "C000062").ToList();
+        Assert.Equal(new[] { (1, 1), (2, 1) }, tasks.Select(it => (it.TypeId, it.TotalQty)).Order());
+        Assert.Equal(new[] { ("INV622", EDocDetailStatus.FileCopied), ("INV622", EDocDetailStatus.FileCopied) },
+            tone.TaskDetails.Where(it => tasks.Any(task => task.JobOrderNo == it.JobOrderNo)).Select(it => (it.AccountNo, it.StatusId)));
+        Assert.Equal("INV622", Assert.Single(await Reports("E62")).DocumentNo);
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace valdaRia.Delivery.Tests;
 public class MessagingTests(DeliveryFixture fixture)
 {
     [Fact]
-    public async Task Sms_delivery_texts_each_document_a_short_link_to_its_customer_key_and_records_the_reports_and_nothing_without_its_link()
+    public async Task Sms_delivery_texts_each_document_a_short_link_to_its_customer_key_once_and_records_the_reports_and_nothing_without_its_link()
     {
         var pdf = Path.Combine(fixture.Folder("docone71"), "388_INV711.pdf");
         await File.WriteAllTextAsync(pdf, "pdf INV711");
@@ -35,6 +35,7 @@ public class MessagingTests(DeliveryFixture fixture)
         var bus = fixture.Services.GetRequiredService<IEventBus>();
         await bus.SubscribeAsync<ProcessTaskSmsDeliveryIntegrationEvent, IIntegrationEventHandler<ProcessTaskSmsDeliveryIntegrationEvent>>("-Delivery");
 
+        await bus.PublishAsync(new ProcessTaskSmsDeliveryIntegrationEvent("E71"));
         await bus.PublishAsync(new ProcessTaskSmsDeliveryIntegrationEvent("E71"));
 
         var task = Assert.Single(tone.Tasks, it => it.CustomerCode == "C000071");

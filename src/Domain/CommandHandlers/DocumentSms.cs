@@ -34,6 +34,15 @@ public class DocumentSms
     }
 
     /// <summary>
+    /// Whether the product's SMS template and sender name are found.
+    /// </summary>
+    public async Task<bool> CanSendAsync(Company company, Product product)
+    {
+        return await valdaRiaToneService.GetTemplateSms(company.CompanyCode, product.SmsTemplateId ?? 0) != null
+            && await valdaRiaToneService.GetSmsSenderName(company.CompanyCode, product.SmsSenderId ?? 0) != null;
+    }
+
+    /// <summary>
     /// The customer key is the company code, the issue date as yyMMdd and the DocOne id, encrypted
     /// with the company's hash key. False when the template, the sender name, the document's
     /// DocOne file or its short link is not found, the message is not sent, or the SMS report

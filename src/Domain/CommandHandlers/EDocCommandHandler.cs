@@ -57,7 +57,7 @@ public class EDocCommandHandler :
     }
 
     /// <summary>
-    /// Adds the job task's finished documents that the EDoc task does not hold yet. With the
+    /// Adds the job task's named finished documents that the EDoc task does not hold yet. With the
     /// product's UseBuyerTaxNoAsAccountNo flag, the account number is the buyer's tax number and
     /// the document number the document's own; otherwise they are the document number and the
     /// conversation id.
@@ -65,7 +65,7 @@ public class EDocCommandHandler :
     public async Task<bool> Handle(AddEDocTaskDetailCommand request, CancellationToken cancellationToken)
     {
         var taskDetails = await jobTaskDetailRepository.GetAll().AsNoTracking()
-            .Where(it => it.EtaxNo == request.EtaxNo && it.StatusId == 9999)
+            .Where(it => it.EtaxNo == request.EtaxNo && it.StatusId == 9999 && request.DocumentNos.Contains(it.DocumentNo))
             .ToListAsync(cancellationToken);
 
         var eDocTaskDetails = new List<EDocTaskDetail>();

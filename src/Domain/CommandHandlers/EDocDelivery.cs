@@ -25,6 +25,7 @@ public class EDocDelivery
     private readonly ICompanyRepository companyRepository;
     private readonly IProductRepository productRepository;
     private readonly IEDocService eDocService;
+    private readonly IETaxGoToneService valdaRiaToneService;
     private readonly IOptions<AppSettings> appSettingsOptions;
     private readonly IIntegrationEventHandler<CopyFileForEDocIntegrationEvent> copyFileEDocHandler;
 
@@ -35,6 +36,7 @@ public class EDocDelivery
         ICompanyRepository companyRepository,
         IProductRepository productRepository,
         IEDocService eDocService,
+        IETaxGoToneService valdaRiaToneService,
         IOptions<AppSettings> appSettingsOptions,
         IIntegrationEventHandler<CopyFileForEDocIntegrationEvent> copyFileEDocHandler)
     {
@@ -44,16 +46,17 @@ public class EDocDelivery
         this.companyRepository = companyRepository;
         this.productRepository = productRepository;
         this.eDocService = eDocService;
+        this.valdaRiaToneService = valdaRiaToneService;
         this.appSettingsOptions = appSettingsOptions;
         this.copyFileEDocHandler = copyFileEDocHandler;
     }
 
     /// <summary>
-    /// Creates the EDoc task unless it exists, adds the documents to it and counts them into its
-    /// quantity. Gives null when the job task or its finished documents are missing or a step
-    /// fails.
+    /// Creates the EDoc task unless it exists, adds to it the documents that canDeliver accepts
+    /// and that it does not hold yet, and counts those into its quantity; only those are handed
+    /// back. Gives null when the job task or its deliverable documents are missing or a step fails.
     /// </summary>
-    public async Task<EDocTaskDelivery> DeliverThroughEDocTaskAsync(string etaxNo, DeliveryType type)
+    public async Task<EDocTaskDelivery> DeliverThroughEDocTaskAsync(string etaxNo, DeliveryType type, Func<JobTaskDetail, Company, Product, Task<bool>> canDeliver)
     {
         var task = await jobTaskRepository.GetByIdAsync(etaxNo);
         var taskDetails = await jobTaskDetailRepository.GetAll().AsNoTracking().Where(it => it.EtaxNo == etaxNo && it.StatusId == 9999).ToListAsync();
@@ -63,21 +66,48 @@ public class EDocDelivery
         }
 
         var templateNo = taskDetails[0].TemplateNo;
+        var company = await companyRepository.GetByCompanyCode(task.CompanyCode);
+        var product = await productRepository.GetProductDetailByCompany(task.ProductCode, task.CompanyCode, templateNo);
+        var deliverable = new List<JobTaskDetail>();
+        foreach (var taskDetail in taskDetails)
+        {
+            if (await canDeliver(taskDetail, company, product))
+            {
+                deliverable.Add(taskDetail);
+            }
+        }
+
         var cycle = (task.DateCycle ?? taskDetails[0].DateCreated).Date;
-        if (!await eDocService.CreateTaskByCustomerProductCycle(task.CompanyCode, task.ProductCode, templateNo, cycle, type))
+        if (!deliverable.Any() || !await eDocService.CreateTaskByCustomerProductCycle(task.CompanyCode, task.ProductCode, templateNo, cycle, type))
         {
             return null;
         }
 
         var jobOrderNo = (await eDocService.GetTaskByCustomerProductCycle(task.CompanyCode, task.ProductCode, templateNo, cycle, type)).JobOrderNo;
-        if (!await bus.SendCommand(new AddEDocTaskDetailCommand(jobOrderNo, etaxNo)) || !await eDocService.UpdateTaskQty(jobOrderNo, taskDetails.Count, type.ToString()))
+        var added = new List<JobTaskDetail>();
+        foreach (var taskDetail in deliverable)
+        {
+            var (accountNo, documentNo) = EDocNumbers(product, taskDetail);
+            if (!await valdaRiaToneService.DocTaskAnyDetail(jobOrderNo, accountNo, documentNo))
+            {
+                added.Add(taskDetail);
+            }
+        }
+
+        if (!await bus.SendCommand(new AddEDocTaskDetailCommand(jobOrderNo, etaxNo, added.Select(it => it.DocumentNo).ToList())) || !await eDocService.UpdateTaskQty(jobOrderNo, added.Count, type.ToString()))
         {
             return null;
         }
 
-        return new EDocTaskDelivery(jobOrderNo, taskDetails,
-            await companyRepository.GetByCompanyCode(task.CompanyCode),
-            await productRepository.GetProductDetailByCompany(task.ProductCode, task.CompanyCode, templateNo));
+        return new EDocTaskDelivery(jobOrderNo, added, company, product);
+    }
+
+    /// <summary>
+    /// Whether the document's PDF is in its output folder, for the deliveries that copy it.
+    /// </summary>
+    public Task<bool> HasPdfAsync(JobTaskDetail taskDetail, Company company, Product product)
+    {
+        return Task.FromResult(File.Exists(appSettingsOptions.Value.GetPdfFile(company, product, taskDetail)));
     }
 
     /// <summary>
@@ -86,15 +116,22 @@ public class EDocDelivery
     /// </summary>
     public Task CopyPdfAsync(EDocTaskDelivery delivery, JobTaskDetail taskDetail)
     {
-        var useBuyerTaxNo = delivery.Product?.CustomDeliverySetting.HasFlag(CustomDeliverySettings.UseBuyerTaxNoAsAccountNo) == true;
+        var (accountNo, documentNo) = EDocNumbers(delivery.Product, taskDetail);
         return copyFileEDocHandler.Handle(new CopyFileForEDocIntegrationEvent(
             jobOrderNo: delivery.JobOrderNo,
-            accountNo: useBuyerTaxNo ? taskDetail.BuyerTaxNo : taskDetail.DocumentNo,
-            documentNo: useBuyerTaxNo ? taskDetail.DocumentNo : taskDetail.ConversationId,
+            accountNo: accountNo,
+            documentNo: documentNo,
             eTaxNo: taskDetail.EtaxNo,
             jobTaskDetailDocNo: taskDetail.DocumentNo,
             documentFile: appSettingsOptions.Value.GetPdfFile(delivery.Company, delivery.Product, taskDetail),
             pdfName: taskDetail.ConversationId + ".pdf"));
+    }
+
+    private static (string AccountNo, string DocumentNo) EDocNumbers(Product product, JobTaskDetail taskDetail)
+    {
+        return product?.CustomDeliverySetting.HasFlag(CustomDeliverySettings.UseBuyerTaxNoAsAccountNo) == true
+            ? (taskDetail.BuyerTaxNo, taskDetail.DocumentNo)
+            : (taskDetail.DocumentNo, taskDetail.ConversationId);
     }
 }
 

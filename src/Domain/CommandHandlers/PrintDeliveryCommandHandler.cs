@@ -5,7 +5,8 @@ using valdaRia.Delivery.Domain.Models.Constants;
 namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
-/// Hands the job task's documents to its print EDoc task and copies each PDF for it.
+/// Hands the job task's documents whose PDF is found to its print EDoc task and copies each PDF
+/// for it.
 /// </summary>
 public class PrintDeliveryCommandHandler : IRequestHandler<ProcessTaskPrintDeliveryCommand, bool>
 {
@@ -18,7 +19,7 @@ public class PrintDeliveryCommandHandler : IRequestHandler<ProcessTaskPrintDeliv
 
     public async Task<bool> Handle(ProcessTaskPrintDeliveryCommand request, CancellationToken cancellationToken)
     {
-        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(request.EtaxNo, DeliveryType.Print);
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(request.EtaxNo, DeliveryType.Print, eDocDelivery.HasPdfAsync);
         if (delivery == null)
         {
             return false;

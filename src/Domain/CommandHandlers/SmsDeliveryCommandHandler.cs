@@ -5,8 +5,8 @@ using valdaRia.Delivery.Domain.Models.Constants;
 namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
-/// Hands the job task's documents to its SMS EDoc task and texts each one to its buyer; answers
-/// whether all were sent.
+/// Hands the job task's documents to its SMS EDoc task, once the product's SMS template and sender
+/// name are found, and texts each one to its buyer; answers whether all were sent.
 /// </summary>
 public class SmsDeliveryCommandHandler :
     IRequestHandler<ProcessTaskSmsDeliveryCommand, bool>,
@@ -27,7 +27,7 @@ public class SmsDeliveryCommandHandler :
 
     private async Task<bool> DeliverAsync(string etaxNo)
     {
-        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms);
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms, (taskDetail, company, product) => documentSms.CanSendAsync(company, product));
         if (delivery == null)
         {
             return false;

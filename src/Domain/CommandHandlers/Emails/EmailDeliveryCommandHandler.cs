@@ -10,8 +10,8 @@ using valdaRia.Domain.Core.Bus;
 namespace valdaRia.Delivery.Domain.CommandHandlers.Emails;
 
 /// <summary>
-/// Hands the job task's documents to its e-mail EDoc task, copies each PDF for it and reports
-/// each mail as waiting; a retry mails the failed ones again directly.
+/// Hands the job task's documents whose PDF is found to its e-mail EDoc task, copies each PDF for
+/// it and reports each mail as waiting; a retry mails the failed ones again directly.
 /// </summary>
 public class EmailDeliveryCommandHandler :
     IRequestHandler<ProcessTaskEmailDeliveryCommand, bool>,
@@ -53,7 +53,7 @@ public class EmailDeliveryCommandHandler :
 
     private async Task<bool> DeliverAsync(string etaxNo)
     {
-        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Email);
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Email, eDocDelivery.HasPdfAsync);
         if (delivery == null)
         {
             return false;
