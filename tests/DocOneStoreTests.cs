@@ -55,16 +55,17 @@ public class DocOneStoreTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task Integrity_check_stores_the_files_of_a_finished_document_missing_from_docone()
+    public async Task Integrity_check_stores_the_files_of_each_finished_document_missing_from_docone()
     {
         var store = await StoreAsync();
         var detail = await DocumentAsync("C000505", "P505", 3, "E505", "F1", 9999);
+        await DocumentAsync("C000505", "P505", 3, "E505", "F2", 9999);
         using var scope = fixture.Scope();
 
         await scope.ServiceProvider.GetRequiredService<IIntegrityCheckService>().VerifyDocOneIntegrityAsync();
 
         var records = fixture.Server<ToneServer>().Files.Where(it => it.CustomerCode == "C000505").ToList();
-        Assert.Equal(new[] { "INV_F1.pdf", "F1.xml" }, records.Select(it => it.FileName));
+        Assert.Equal(new[] { "INV_F1.pdf", "F1.xml", "INV_F2.pdf", "F2.xml" }, records.Select(it => it.FileName));
         Assert.Equal((Path.Combine(store, "C000505", "20260301", "XML", "F1.xml"), detail.DateCreated.Date), (records[1].AbsolutePath, records[1].DateCycle));
         Assert.Equal("<F1/>", File.ReadAllText(records[1].AbsolutePath));
     }

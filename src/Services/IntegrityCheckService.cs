@@ -67,8 +67,9 @@ public class IntegrityCheckService : IIntegrityCheckService
                         .ToListAsync();
                         foreach (var document in documents)
                         {
-                            // Files are looked up by creation date cycle and issue date as
-                            // strings, so both must match the format the file filter expects.
+                            // Files are looked up by the document's own number, creation date
+                            // cycle and issue date as strings, so both dates must match the
+                            // format the file filter expects.
                             var date = document.DateCreated.ToDefaultDateString();
                             var issueDate = document.DateDocument.ToDefaultDateString();
                             
@@ -79,6 +80,7 @@ public class IntegrityCheckService : IIntegrityCheckService
                                 DateCycle = date,
                                 IssueDate = issueDate,
                                 Extension = ".pdf",
+                                Search = document.DocumentNo,
                             };
                             
                             var pdfFiles = await valdaRiaToneService.DocFileFilter(request);
