@@ -101,7 +101,7 @@ public class EDocTests(DeliveryFixture fixture)
     }
 
     [Fact]
-    public async Task Deliveries_leave_out_a_document_without_its_pdf_and_create_no_sms_task_without_its_template()
+    public async Task Deliveries_leave_out_a_document_without_its_pdf_or_docone_file_until_it_is_there_and_create_no_sms_task_without_its_template()
     {
         await SeedJobTaskAsync("C000062", "E62", ("INV621", Cycle), ("INV622", Cycle));
         File.Delete(Path.Combine(fixture.Root, "out-C000062", "20260305", "PDF", "388_INV621.pdf"));
@@ -118,6 +118,18 @@ public class EDocTests(DeliveryFixture fixture)
         Assert.Equal(new[] { ("INV622", EDocDetailStatus.FileCopied), ("INV622", EDocDetailStatus.FileCopied) },
             tone.TaskDetails.Where(it => tasks.Any(task => task.JobOrderNo == it.JobOrderNo)).Select(it => (it.AccountNo, it.StatusId)));
         Assert.Equal("INV622", Assert.Single(await Reports("E62")).DocumentNo);
+
+        var db = scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>();
+        var product = await db.Products.SingleAsync(it => it.CompanyCode == "C000062");
+        (product.SmsTemplateId, product.SmsSenderId) = (7, 3);
+        await db.SaveChangesAsync();
+        foreach (var (documentNo, quantity) in new[] { ("INV622", 1), ("INV621", 2) })
+        {
+            tone.Files.Add(new() { DocId = 6200 + quantity, FileName = $"388_{documentNo}.pdf", CustomerCode = "C000062", ProductCode = "P1", Id1 = "2026-03-05" });
+            Assert.True(await bus.SendCommand(new ProcessTaskSmsDeliveryCommand("E62")));
+            Assert.Equal(quantity, Assert.Single(tone.Tasks, it => it.CustomerCode == "C000062" && it.TypeId == 3).TotalQty);
+        }
+        Assert.Equal(new[] { "0810000622", "0810000621" }, fixture.Server<SmsMktServer>().Messages.Select(it => it.Phone).Where(it => it.StartsWith("0810000")));
     }
 
     [Fact]
@@ -194,7 +206,7 @@ public class EDocTests(DeliveryFixture fixture)
     {
         var basePath = fixture.Folder("out-" + companyCode);
         await fixture.SeedAsync(
-            new Company { CompanyCode = companyCode, CompanyName = "Company " + companyCode, BasePath = basePath },
+            new Company { CompanyCode = companyCode, CompanyName = "Company " + companyCode, BasePath = basePath, HashKey = "hash-" + companyCode, SubDomain = companyCode },
             new Product { CompanyCode = companyCode, ProductCode = "P1", TemplateNo = "T1" },
             new JobTask { EtaxNo = etaxNo, CompanyCode = companyCode, ProductCode = "P1", DateCycle = Cycle, StatusId = 9999 });
         foreach (var (documentNo, created) in documents)
@@ -202,7 +214,7 @@ public class EDocTests(DeliveryFixture fixture)
             await fixture.SeedAsync(new JobTaskDetail
             {
                 EtaxNo = etaxNo, DocumentNo = documentNo, DocumentType = "388", ConversationId = "CV-" + documentNo, CompanyCode = companyCode, ProductCode = "P1",
-                TemplateNo = "T1", BuyerName = "Buyer", BuyerTaxNo = "0105550000067", EmailAddress1 = $"buyer-{documentNo}@example.com", StatusId = 9999,
+                TemplateNo = "T1", BuyerName = "Buyer", BuyerTaxNo = "0105550000067", EmailAddress1 = $"buyer-{documentNo}@example.com", SmstelNo = "0810000" + documentNo[^3..], StatusId = 9999,
                 DateCreated = created, DateDocument = created
             });
             var folder = Directory.CreateDirectory(Path.Combine(basePath, created.ToString("yyyyMMdd"), "PDF")).FullName;

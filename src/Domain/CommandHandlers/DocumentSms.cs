@@ -5,6 +5,7 @@ using Microsoft.Extensions.Options;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Models.Constants;
+using valdaRia.Delivery.Domain.Models.TOne;
 using valdaRia.Domain.Core.Models;
 
 namespace valdaRia.Delivery.Domain.CommandHandlers;
@@ -34,12 +35,13 @@ public class DocumentSms
     }
 
     /// <summary>
-    /// Whether the product's SMS template and sender name are found.
+    /// Whether the product's SMS template and sender name and the document's DocOne file are found.
     /// </summary>
-    public async Task<bool> CanSendAsync(Company company, Product product)
+    public async Task<bool> CanSendAsync(JobTaskDetail taskDetail, Company company, Product product)
     {
         return await valdaRiaToneService.GetTemplateSms(company.CompanyCode, product.SmsTemplateId ?? 0) != null
-            && await valdaRiaToneService.GetSmsSenderName(company.CompanyCode, product.SmsSenderId ?? 0) != null;
+            && await valdaRiaToneService.GetSmsSenderName(company.CompanyCode, product.SmsSenderId ?? 0) != null
+            && await GetDocOneFileAsync(taskDetail, company, product) != null;
     }
 
     /// <summary>
@@ -52,7 +54,7 @@ public class DocumentSms
     {
         var template = await valdaRiaToneService.GetTemplateSms(company.CompanyCode, product.SmsTemplateId ?? 0);
         var sender = await valdaRiaToneService.GetSmsSenderName(company.CompanyCode, product.SmsSenderId ?? 0);
-        var docOneFile = await docOneService.GetDocOneFileAsync(taskDetail, product.PdfNameFormat ?? company.PdfNameFormat ?? "{{Name}}", company.CompanyCode);
+        var docOneFile = await GetDocOneFileAsync(taskDetail, company, product);
         if (template == null || sender == null || docOneFile == null)
         {
             return false;
@@ -86,5 +88,10 @@ public class DocumentSms
         });
         await valdaRiaDbContext.SaveChangesAsync();
         return report.IsSuccess != false;
+    }
+
+    private Task<DocOneFile> GetDocOneFileAsync(JobTaskDetail taskDetail, Company company, Product product)
+    {
+        return docOneService.GetDocOneFileAsync(taskDetail, product.PdfNameFormat ?? company.PdfNameFormat ?? "{{Name}}", company.CompanyCode);
     }
 }

@@ -6,7 +6,8 @@ namespace valdaRia.Delivery.Domain.CommandHandlers;
 
 /// <summary>
 /// Hands the job task's documents to its SMS EDoc task, once the product's SMS template and sender
-/// name are found, and texts each one to its buyer; answers whether all were sent.
+/// name and the document's DocOne file are found, and texts each one to its buyer; answers whether
+/// all were sent. A document left out is added and texted by a later run once its file is there.
 /// </summary>
 public class SmsDeliveryCommandHandler :
     IRequestHandler<ProcessTaskSmsDeliveryCommand, bool>,
@@ -27,7 +28,7 @@ public class SmsDeliveryCommandHandler :
 
     private async Task<bool> DeliverAsync(string etaxNo)
     {
-        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms, (taskDetail, company, product) => documentSms.CanSendAsync(company, product));
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms, (taskDetail, company, product) => documentSms.CanSendAsync(taskDetail, company, product));
         if (delivery == null)
         {
             return false;
