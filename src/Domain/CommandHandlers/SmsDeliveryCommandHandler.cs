@@ -28,7 +28,7 @@ public class SmsDeliveryCommandHandler :
 
     private async Task<bool> DeliverAsync(string etaxNo)
     {
-        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms, (taskDetail, company, product) => documentSms.CanSendAsync(taskDetail, company, product));
+        var delivery = await eDocDelivery.DeliverThroughEDocTaskAsync(etaxNo, DeliveryType.Sms, documentSms.CanSendAsync);
         if (delivery == null)
         {
             return false;
