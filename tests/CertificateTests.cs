@@ -19,7 +19,7 @@ public class CertificateTests(DeliveryFixture fixture) : IAsyncLifetime
     {
         await fixture.SeedAsync(
             new Company { CompanyCode = "C000012", CompanyName = "Acme Signing", TaxId = "0105550000012", TenantId = 12, GuId = MainCompany },
-            new Company { CompanyCode = "C000013", CompanyName = "Beta Signing", TaxId = "0105550000013", TenantId = 12 },
+            new Company { CompanyCode = "C000013", CompanyName = "Beta Signing", TaxId = "0105550000013", TenantId = 12, CertificateCustomerCode = " " },
             new CompanyProfile { MainCompanyGuid = MainCompany, CompanyCode = "C000012" },
             new CompanyProfile { MainCompanyGuid = MainCompany, CompanyCode = "C000013" });
     }
@@ -37,6 +37,7 @@ public class CertificateTests(DeliveryFixture fixture) : IAsyncLifetime
         Assert.Equal(new[] { (1201, "Acme Signing", 4, "ใช้งาน"), (1202, "Acme Signing", 3, "หมดอายุ"), (1203, "Beta Signing", 3, "หมดอายุ") },
             certificates.Select(it => (it.ApplicationId, it.CompanyName, it.statusId, it.StatusDescription)));
         Assert.Equal("0105550000013", Assert.Single(await docSign.GetCertificate("Beta", [3])).TaxId);
+        Assert.Equal(1201, Assert.Single(await docSign.GetCertificate(null, [4])).ApplicationId);
     }
 
     [Fact]
@@ -73,6 +74,7 @@ public class CertificateTests(DeliveryFixture fixture) : IAsyncLifetime
 
         Assert.True(await certificates.IsNeedReSignAsync("C000012", new DateTime(2026, 1, 10, 13, 59, 59)));
         Assert.False(await certificates.IsNeedReSignAsync("C000012", new DateTime(2026, 1, 10, 14, 0, 0)));
+        Assert.True(await certificates.IsNeedReSignAsync("C000013", new DateTime(2024, 1, 10, 13, 0, 0)));
 
         var tone = fixture.Server<ToneServer>();
         var removed = tone.Certificates.Where(it => it.CustomerCode == "C000012").ToList();

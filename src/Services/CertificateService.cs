@@ -86,14 +86,14 @@ public class CertificateService : ICertificateService
         }
 
         // The code passed here may already be a certificate customer code. If the lookup finds no
-        // row, the passed code itself is used.
+        // row, or a row with an empty code, the passed code itself is used.
         var CertificateCustomerCode = await companyRepository.GetAll()
             .AsNoTracking()
             .Where(it => it.CompanyCode == companyCode)
             .Select(it => it.CertificateCustomerCode)
             .FirstOrDefaultAsync();
 
-        if (CertificateCustomerCode == null)
+        if (string.IsNullOrWhiteSpace(CertificateCustomerCode))
         {
             CertificateCustomerCode = companyCode;
         }

@@ -71,11 +71,10 @@ public class DocSignV2Service(
                                                w.CompanyName.Contains(request.Keyword)
                                               )).ToList();
 
-        // Only the given company's certificates are requested. If the keyword excludes that
-        // company, the join below leaves the result empty.
+        // The certificates of every tenant company the keyword keeps are requested.
         var filterCriteria = new CertificateFilterStatus
                              {
-                             CompanyCodes = [ companyCode ],
+                             CompanyCodes = companyData.Select(s => s.CompanyCode).ToList(),
                              Statuses     = request.StatusGroup != null ? request.StatusGroup.ToList() : null
                              };
 

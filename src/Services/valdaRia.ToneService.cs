@@ -890,8 +890,7 @@ namespace valdaRia.Delivery.Application.Services
         }
 
         /// <summary>
-        /// filterStatus is not used when building this request, so every call asks for the same
-        /// URL.
+        /// filterStatus, its company codes and statuses, is sent as the request body.
         /// </summary>
         public async Task<List<Certificate>> DocsignCertificatesByStatusAsync(CertificateFilterStatus filterStatus)
         {
@@ -899,7 +898,9 @@ namespace valdaRia.Delivery.Application.Services
             {
                 var url = GetPathUrl("Docsign/certificate/status");
 
-                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, url);
+                var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
+
+                httpRequestMessage.Content = new StringContent(JObject.FromObject(filterStatus).ToString(), Encoding.UTF8, "application/json");
 
                 var response = await httpClienteTaxGoTOne.SendAsync(httpRequestMessage);
 

@@ -275,7 +275,10 @@ public class ToneServer(ToneServer.Records records)
         }));
 
         tone.MapGet("Docsign/certificate", () => Locked(() => Results.Ok(records.Certificates)));
-        tone.MapGet("Docsign/certificate/status", () => Locked(() => Results.Ok(records.Certificates)));
+        // A certificate's status is 4 (in use) until it expires, then 3 (expired).
+        tone.MapPost("Docsign/certificate/status", (CertificateStatusRequest filter) => Locked(() =>
+            Results.Ok(records.Certificates.Where(it => (filter.CompanyCodes == null || filter.CompanyCodes.Contains(it.CustomerCode))
+                && (filter.Statuses == null || filter.Statuses.Contains(it.DateExpired > DateTime.Now ? 4 : 3))))));
         tone.MapGet("Docsign/certificate/company/{companyCode}", (string companyCode) => Locked(() =>
             Latest(records.Certificates.Where(it => it.CustomerGroup == companyCode))));
         tone.MapGet("Docsign/certificate/customer/{customerCode}", (string customerCode) => Locked(() =>
@@ -292,6 +295,7 @@ public class ToneServer(ToneServer.Records records)
     }
 
     public record CompanyCodesRequest(List<string> CompanyCodes);
+    public record CertificateStatusRequest(List<string> CompanyCodes, List<int> Statuses);
 
     private IResult Locked(Func<IResult> handle)
     {
