@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using StandIns;
+using System.Globalization;
 using valdaRia.Core.Domain.Commands;
 using valdaRia.Core.Domain.Helpers;
 using valdaRia.Core.Domain.Interfaces;
@@ -49,6 +50,7 @@ public class DocOneStoreTests(DeliveryFixture fixture)
         Assert.Equal(new[] { ("20260201/XML/D1.xml", "<d1/>") }, await DocOneTests.EntriesAsync(xml));
         var pdf = await downloads.DownloadByDocumentId("INV_D1", "pdf", user, "10.5.10.2");
         Assert.Equal(new[] { ("20260201/PDF/INV_D1.pdf", "d1 pdf") }, await DocOneTests.EntriesAsync(pdf));
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
         var range = await downloads.DownloadFilterByDateTime(new DownloadByDateTimeModel { StartDate = new DateTime(2026, 2, 1), EndDate = new DateTime(2026, 2, 2), DocumentTypes = ["xml", "pdf"] }, user, "10.5.10.3");
         Assert.Equal("20260201-20260202.zip", range.FileDownloadName);
         Assert.Equal(new[] { ("20260201/XML/D1.xml", "<d1/>"), ("20260201/PDF/INV_D1.pdf", "d1 pdf"), ("20260202/PDF/INV_D2.pdf", "d2 pdf") }, await DocOneTests.EntriesAsync(range));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
@@ -139,6 +140,7 @@ public class DocOneTests(DeliveryFixture fixture)
     {
         using var scope = await ArchiveAsync();
         var (docOne, user) = Services(scope);
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
         async Task<string[]> DownloadAsync(string path, string name) =>
             (await EntriesAsync(await docOne.Download(path, [name], user, "10.5.8.1", (await ReadAsync(scope, path)).Files.Single(it => it.Name == name)))).Select(it => it.Item1).ToArray();
 

@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
+using System.Globalization;
 using valdaRia.Delivery.Domain.Commands.Emails;
 using valdaRia.Delivery.Domain.Commands.Prints;
 using valdaRia.Delivery.Domain.Commands.Sms;
@@ -156,6 +157,7 @@ public class EDocTests(DeliveryFixture fixture)
         await SeedJobTaskAsync("C000066", etaxNo, ("INV66" + daysOld, created));
         await fixture.SeedAsync(new EmailDeliveryReport { EtaxNo = etaxNo, DocumentNo = "INV66" + daysOld, JobOrderNo = "JO-" + etaxNo, DateSent = created, StatusId = EmailDeliveryStatus.Sent });
         AddEDocDetail("JO-" + etaxNo, "INV66" + daysOld, "CV-INV66" + daysOld);
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
 
         await fixture.Services.GetRequiredService<IEventBus>().PublishAsync(new ResendRequestIntegrationEvent(etaxNo, "INV66" + daysOld, "resend@example.com"));
 

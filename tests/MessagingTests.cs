@@ -2,6 +2,7 @@ using EventBus.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
+using System.Globalization;
 using valdaRia.Delivery.Domain.Commands.Sms;
 using valdaRia.Delivery.Domain.Events;
 using valdaRia.Delivery.Domain.IntegrationEvents;
@@ -92,6 +93,7 @@ public class MessagingTests(DeliveryFixture fixture)
             Webhook(2, "not a url", "[{\"Topic\":1,\"Event\":1}]"),
             Webhook(3, Hook("c72-bad-json"), "not json"),
             Webhook(4, Hook("c72-sms"), "[{\"Topic\":1,\"Event\":2}]"));
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
 
         await fixture.Services.GetRequiredService<IEventBus>().PublishAsync(new WebhookNotificationEvent("E72", "INV721", WebhookEventType.EmailDelivered));
 
@@ -102,6 +104,7 @@ public class MessagingTests(DeliveryFixture fixture)
         using var scope = fixture.Scope();
         var activity = await scope.ServiceProvider.GetRequiredService<ValdaRiaDbContext>().WebHookActivities.SingleAsync(it => it.EtaxNo == "E72");
         Assert.Equal((1, true, 200, "delivery.EmailDelivered", "C000072"), (activity.RetryCount, activity.IsSuccess, activity.HttpStatusCode, activity.EventType, activity.CompanyCode));
+        Assert.Contains($"\"dateCreated\":\"{activity.DateCreated.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}\"", hooks.Last(it => it.Receiver == "c72").Body);
         Assert.Equal(2, (await scope.ServiceProvider.GetRequiredService<IWebhookIntegrationService>().GetWebhookSettingsAsync("E72")).Count);
     }
 

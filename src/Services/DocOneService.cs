@@ -224,10 +224,10 @@ namespace valdaRia.Delivery.Application.Services
 
                     // The year must appear among the returned issue dates. Otherwise the response
                     // stays empty rather than showing a folder with no children.
-                    if (issueDates.Exists(a => a.ToString("yyyy") == issueYear))
+                    if (issueDates.Exists(a => a.ToString("yyyy", CultureInfoHelper.CultureInfoEN) == issueYear))
                     {
-                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy") == issueYear).First();
-                        var issueMonthDates = issueDates.Where(w => w.ToString("yyyy") == issueYear).ToList();
+                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy", CultureInfoHelper.CultureInfoEN) == issueYear).First();
+                        var issueMonthDates = issueDates.Where(w => w.ToString("yyyy", CultureInfoHelper.CultureInfoEN) == issueYear).ToList();
                         var issueFolders = await GetDateFolder(issueMonthDates, "MM");
                         result.CWD = GetFolderContent(issueYear, 0, dateCreated, dateCreated, sectionName, true, false);
                         foreach (var issueFolder in issueFolders)
@@ -249,10 +249,10 @@ namespace valdaRia.Delivery.Application.Services
                     var issueDateCondition = yearFolder + "-" + monthFolder;
                     var parentPath = $"\\{sectionName}\\{yearFolder}\\";
                     var issueDates = await valdaRiaToneService.GetDocOneFileIssueDate(systemUser.CompanyCode, productCode, issueDateCondition, company.EnabledFeatures);
-                    if (issueDates.Exists(o => o.ToString("yyyy-MM") == issueDateCondition))
+                    if (issueDates.Exists(o => o.ToString("yyyy-MM", CultureInfoHelper.CultureInfoEN) == issueDateCondition))
                     {
-                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy-MM") == issueDateCondition).First();
-                        var issueDateDays = issueDates.Where(w => w.ToString("yyyy-MM") == issueDateCondition).ToList();
+                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy-MM", CultureInfoHelper.CultureInfoEN) == issueDateCondition).First();
+                        var issueDateDays = issueDates.Where(w => w.ToString("yyyy-MM", CultureInfoHelper.CultureInfoEN) == issueDateCondition).ToList();
                         var issueFolders = await GetDateFolder(issueDateDays, "dd");
                         result.CWD = GetFolderContent(monthFolder, 0, dateCreated, dateCreated, parentPath, true, false);
                         foreach (var issueFolder in issueFolders)
@@ -275,9 +275,9 @@ namespace valdaRia.Delivery.Application.Services
                     var issueDateCondition = yearFolder + "-" + monthFolder + "-" + dayFolder;
                     var parentPath = $"\\{sectionName}\\{yearFolder}\\{monthFolder}\\";
                     var issueDates = await valdaRiaToneService.GetDocOneFileIssueDate(systemUser.CompanyCode, productCode, issueDateCondition, company.EnabledFeatures);
-                    if (issueDates.Exists(o => o.ToString("yyyy-MM-dd") == issueDateCondition))
+                    if (issueDates.Exists(o => o.ToString("yyyy-MM-dd", CultureInfoHelper.CultureInfoEN) == issueDateCondition))
                     {
-                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy-MM-dd") == issueDateCondition).First();
+                        DateTime dateCreated = issueDates.Where(f => f.ToString("yyyy-MM-dd", CultureInfoHelper.CultureInfoEN) == issueDateCondition).First();
                         result.CWD = GetFolderContent(dayFolder, 0, dateCreated, dateCreated, parentPath, true, false);
                         // A day folder always offers PDF and XML subfolders, whether or not files
                         // of both types exist.
@@ -322,7 +322,7 @@ namespace valdaRia.Delivery.Application.Services
             Dictionary<string, DateTime> issueFolders = new Dictionary<string, DateTime>();
             issueDates?.ForEach(issueDate =>
             {
-                var issueFolder = issueDate.ToString(format);
+                var issueFolder = issueDate.ToString(format, CultureInfoHelper.CultureInfoEN);
                 // Groups dates by their formatted key and keeps the earliest date for each key.
                 // With "MM", 2024-03-05 and 2024-03-02 both map to "03", and the folder keeps
                 // 2024-03-02. That earliest date becomes the folder's created and modified time.
@@ -373,7 +373,7 @@ namespace valdaRia.Delivery.Application.Services
             {
                 DateTime date = docOneFile.Id1.TryParseToDefaultDateTimeOrDefault(docOneFile.DateCycle);
 
-                string pathFolder = Path.Combine(AppSettings.DocOnePath, docOneFile.CustomerCode, date.ToString("yyyyMMdd"), GetExtensionFolder(docOneFile.FileName));
+                string pathFolder = Path.Combine(AppSettings.DocOnePath, docOneFile.CustomerCode, date.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN), GetExtensionFolder(docOneFile.FileName));
 
                 // Some days hold the type folder nested twice (PDF/PDF), and that inner folder is
                 // preferred when it exists.

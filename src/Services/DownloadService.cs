@@ -365,7 +365,7 @@ namespace valdaRia.Delivery.Application.Services
                     // on any OS.
                     var fileName = Path.GetFileName(file.Replace('\\', Path.DirectorySeparatorChar));
 
-                    var temp = await valdaRiaToneService.GetFileInfoByName(systemUser.CompanyCode, fileName, date.ToString("yyyy-MM-dd"));
+                    var temp = await valdaRiaToneService.GetFileInfoByName(systemUser.CompanyCode, fileName, date.ToString("yyyy-MM-dd", CultureInfoHelper.CultureInfoEN));
 
                     if (temp != null && temp.Any())
                     {

@@ -20,6 +20,7 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using TKSLibrary;
 using ZonedDateTime;
 
 namespace valdaRia.Delivery.Application.Services
@@ -200,7 +201,7 @@ namespace valdaRia.Delivery.Application.Services
             var basePath = product.BasePath ?? company.BasePath;
             var createPath = appSettingsOptions.Value.CreatePath(
                 _basePath: basePath,
-                folderName: taskDetail.DateCreated.ToString("yyyyMMdd")
+                folderName: taskDetail.DateCreated.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN)
             );
             // If neither the product nor the company defines a format, the file is named from the
             // Name placeholder alone.

@@ -10,6 +10,7 @@ using valdaRia.Domain.Core.Models;
 using valdaRia.Core.Domain.Interfaces;
 using Exceptionless;
 using Microsoft.Extensions.Logging;
+using TKSLibrary;
 using ZonedDateTime;
 
 namespace valdaRia.Delivery.Application.Services
@@ -63,7 +64,7 @@ namespace valdaRia.Delivery.Application.Services
                        webhookEventName = activity.EventType,
                         documentNumber = documentNo,
                         status = "Success",
-                    dateCreated = activity.DateCreated.ToString("yyyy-MM-dd HH:mm:ss")
+                    dateCreated = activity.DateCreated.ToString("yyyy-MM-dd HH:mm:ss", CultureInfoHelper.CultureInfoEN)
                     };
 
                     var jsonPayload = JsonSerializer.Serialize(payload);
