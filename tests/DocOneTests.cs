@@ -124,6 +124,7 @@ public class DocOneTests(DeliveryFixture fixture)
 
         var single = await docOne.Download(PdfFolder, ["INV_A1.pdf"], user, "10.5.7.1", Selected("5010001", "INV_A1.pdf"));
         Assert.Equal(("INV_A1.pdf", "first pdf"), (single.FileDownloadName, Encoding.UTF8.GetString(await DeliveryFixture.ReadAsync(single))));
+        Assert.Null(await docOne.Download(PdfFolder, ["INV_A1.pdf"], user, "10.5.7.4", Selected("5019999", "INV_A1.pdf")));
         var several = await docOne.Download(PdfFolder, ["INV_A1.pdf", "A1.xml"], user, "10.5.7.2", Selected("5010001", "INV_A1.pdf"), Selected("5010002", "A1.xml"));
         Assert.Equal(new[] { ("INV_A1.pdf", "first pdf"), ("A1.xml", "<a1/>") }, await EntriesAsync(several));
         var folder = await docOne.Download("/E-Invoice/2026/03/", ["05"], user, "10.5.7.3", new FileManagerDirectoryContent { Name = "05", FilterPath = @"\E-Invoice\2026\03\" });

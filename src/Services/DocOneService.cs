@@ -465,7 +465,7 @@ namespace valdaRia.Delivery.Application.Services
                     docOneFiles = await GetDocOneFiles(systemUser, path, names[0]);
                 }
 
-                if (!docOneFiles.Any())
+                if (!docOneFiles.Any(it => it != null))
                 {
                     return null;
                 }
@@ -857,11 +857,11 @@ namespace valdaRia.Delivery.Application.Services
         {
             // A search string may carry a directory part. That part is moved onto the path, and
             // only the file name is kept as the search term. For example, "2024/03/a.pdf" under
-            // "/E-Invoice/" searches "a.pdf" under "/E-Invoice/2024/03".
+            // "/E-Invoice/" searches "a.pdf" under "/E-Invoice/2024/03/".
             var directoryName = Path.GetDirectoryName(searchString)?.Replace(Path.DirectorySeparatorChar, '/') ?? string.Empty;
             var fileName = Path.GetFileName(searchString);
 
-            fullPath = Path.Combine(fullPath, directoryName);
+            fullPath = string.IsNullOrEmpty(directoryName) ? fullPath : Path.Combine(fullPath, directoryName) + "/";
             searchString = fileName;
             string[] pathSplit = fullPath.Split('/');
 
