@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
+using valdaRia.Core.Domain.Models;
 using valdaRia.Core.Domain.ViewModels.ValdaRiaTone;
 using valdaRia.Delivery.Domain.Interfaces;
 using valdaRia.Domain.Core.Enums;
@@ -30,6 +31,12 @@ public class DocumentApiTests(DeliveryFixture fixture)
 
         var files = await api.DocFileFilter(new SearchDocFileDto { CompanyCode = "C000020", ProductCode = "P1", IssueDate = "2026-03", Extension = ".xml" });
         Assert.Equal(new[] { ("DOC1.xml", 2001), ("DOC2.XML", 2002), ("REF1.xml", 2002) }, files.Select(it => (it.FileName, it.DocId)).OrderBy(it => it.FileName));
+        var anyType = await api.DocFileFilter(new SearchDocFileDto { CompanyCode = "C000020", ProductCode = "P1", IssueDate = "2026-03", Extension = "" });
+        Assert.Contains(("DOC2.XML", 2002), anyType.Select(it => (it.FileName, it.DocId)));
+
+        await using var unreachable = fixture.BuildProvider(services => services.Configure<UrlsConfig>(urls => urls.ValdaRiaTOne = fixture.ServersAddress + "/nowhere/"));
+        using var unreachableScope = unreachable.CreateScope();
+        Assert.Null(await unreachableScope.ServiceProvider.GetRequiredService<IETaxGoToneService>().DocFileFilter(new SearchDocFileDto { CompanyCode = "C000020", ProductCode = "P1", IssueDate = "2026-03" }));
     }
 
     [Fact]

@@ -1138,17 +1138,20 @@ namespace valdaRia.Delivery.Application.Services
                 files = fileInfos.Select(it => it.DocumentNo + "." + searchDocFileDto.Extension).Distinct().ToList();
             }
 
-            // Asks the remote API for the stored records of the built names. A null reply reaches
-            // query.Find below as null.
+            // Asks the remote API for the stored records of the built names. A failed call gives
+            // null, as the remote filter does.
             var query = await GetFileInfoV2(searchDocFileDto.CompanyCode, searchDocFileDto.ProductCode, dateDCycle, files);
+            if (query == null)
+            {
+                return null;
+            }
 
             var queryFile = fileInfos.Where(it => it.RefDocumentNo != null).ToList();
 
             var extensionFiles = new List<string>();
 
-            // Extension is still null here when the caller sent none. An empty string is not null,
-            // so it adds a single empty extension instead of the PDF and XML pair.
-            if (searchDocFileDto.Extension != null)
+            // With no extension, null or empty, both PDF and XML are wanted.
+            if (!string.IsNullOrEmpty(searchDocFileDto.Extension))
                 extensionFiles.Add(searchDocFileDto.Extension);
             else
             {
