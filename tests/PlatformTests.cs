@@ -49,6 +49,11 @@ public class PlatformTests(DeliveryFixture fixture)
         Assert.Contains("edited", edited.JsonPlatformSetting);
         Assert.Equal(("401", "Unauthorized"), ((await platform.GetAllRole()).Status.Code, (await platform.GetAllRole()).Status.Description));
         Assert.Null(await platform.GetWebhookSettingsAsync());
+
+        await using var unknownPath = fixture.BuildProvider(services => services.Configure<UrlsConfig>(urls => urls.SolrabexCore = fixture.ServersAddress + "/nowhere/"));
+        using var unknownScope = unknownPath.CreateScope();
+        var bodiless = unknownScope.ServiceProvider.GetRequiredService<ISolrabexCoreService>();
+        Assert.Equal(("Unknown", "Unknown"), ((await bodiless.GetAllRole()).Status.Code, (await bodiless.GetUserInformationList(["U1"])).Status.Code));
     }
 
     [Fact]

@@ -72,14 +72,15 @@ namespace valdaRia.Delivery.Application.Services
             else
             {
                 // On a non-200 reply the body is read loosely. Its statusCode and message fields
-                // become the returned status, and Data is left unset.
+                // become the returned status, and Data is left unset. An empty body or missing
+                // fields fall back to "Unknown" and a generic message.
                 dynamic data = JsonConvert.DeserializeObject(json);
                 return new ServiceResponseViewModel<List<UserViewModel>>
                 {
                     Status = new ServiceResponseStatusViewModel
                     {
-                        Code = data.statusCode,
-                        Description = data.message
+                        Code = data?.statusCode ?? "Unknown",
+                        Description = data?.message ?? "An error occurred."
                     }
                 };
             }
@@ -110,8 +111,8 @@ namespace valdaRia.Delivery.Application.Services
                 {
                     Status = new ServiceResponseStatusViewModel
                     {
-                        Code = data.statusCode,
-                        Description = data.message
+                        Code = data?.statusCode ?? "Unknown",
+                        Description = data?.message ?? "An error occurred."
                     }
                 };
             }
@@ -212,12 +213,16 @@ namespace valdaRia.Delivery.Application.Services
                 }
 
                 // Each detail setting holds its platform setting as a JSON string. This fills the
-                // typed PlatFormSetting from it, so callers can read it without parsing.
+                // typed PlatFormSetting from it, so callers can read it without parsing. A missing
+                // detail list is skipped, and a detail with no JSON keeps PlatFormSetting unset.
                 resultConvert.Data.ForEach(f =>
                 {
-                    f.IntegrationDetailSettings.ForEach(a =>
+                    f.IntegrationDetailSettings?.ForEach(a =>
                     {
-                        a.PlatFormSetting = JsonConvert.DeserializeObject<PlatformSettingViewModel>(a.JsonPlatformSetting);
+                        if (!string.IsNullOrEmpty(a.JsonPlatformSetting))
+                        {
+                            a.PlatFormSetting = JsonConvert.DeserializeObject<PlatformSettingViewModel>(a.JsonPlatformSetting);
+                        }
                     });
                 });
                 return resultConvert.Data ?? new List<IntegrationSettingViewModel>();
