@@ -148,8 +148,8 @@ public class EDocTests(DeliveryFixture fixture)
     }
 
     [Theory]
-    [InlineData(14, true)]
-    [InlineData(13, false)]
+    [InlineData(15, true)]
+    [InlineData(14, false)]
     public async Task Resend_through_the_EDoc_task_files_the_request_and_copies_the_file_only_after_14_days(int daysOld, bool copied)
     {
         var etaxNo = "E66-" + daysOld;

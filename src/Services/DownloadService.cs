@@ -253,11 +253,12 @@ namespace valdaRia.Delivery.Application.Services
                 {
                     var pathOutputs = new List<string>();
 
-                    // The company output path is always added, even when empty. Product paths are
-                    // added only when set, so duplicate paths produce duplicate entries.
+                    // The company output path is always added, even when empty. Paths of products
+                    // without the DocOne flag are added only when set, so duplicate paths produce
+                    // duplicate entries.
                     pathOutputs.Add(company.OutputPath);
 
-                    pathOutputs.AddRange(products.Where(w => !string.IsNullOrEmpty(w.OutputPath)).Select(s => s.OutputPath).ToList());
+                    pathOutputs.AddRange(productIsNotDocOne.Where(w => !string.IsNullOrEmpty(w.OutputPath)).Select(s => s.OutputPath).ToList());
 
                     foreach (var pathOutput in pathOutputs)
                     {

@@ -159,7 +159,7 @@ namespace valdaRia.Delivery.Application.Services
                 // Files are copied again only once the detail's creation date plus 14 days falls
                 // before now. For a detail created on the 1st, documents resent on or after the
                 // 16th get the copy; earlier resends skip it.
-                if (taskDetail.DateCreated.AddDays(14).Date < now)
+                if (taskDetail.DateCreated.AddDays(14).Date < now.Date)
                 {
                     await CopyFileToEDocAsync(taskDetail, jobOrderNo, eDocTaskDetail, product, hasUseBuyerTaxNoAsAccountNoFlag);
                 }

@@ -97,6 +97,7 @@ namespace valdaRia.Delivery.Application.Services
                             if (response.IsSuccessStatusCode)
                             {
                                 activity.IsSuccess = true;
+                                activity.ErrorMessage = null;
                                 activity.DateCompleted = ZonedDateTimeHelper.Now;
 
                                 Exceptionless.ExceptionlessClient.Default.CreateLog($"Webhook sent successfully: {eventType} for {documentNo} (Status: {response.StatusCode})", Exceptionless.Logging.LogLevel.Info)
@@ -123,8 +124,7 @@ namespace valdaRia.Delivery.Application.Services
                         }
                         catch (Exception ex)
                         {
-                            // ErrorMessage is not cleared after a later success, so a successful
-                            // record can still carry an earlier attempt's exception message.
+                            // ErrorMessage is cleared again by a later success.
                             lastException = ex;
                             activity.ErrorMessage = ex.Message;
                             ex.ToExceptionless()
