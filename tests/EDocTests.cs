@@ -46,6 +46,7 @@ public class EDocTests(DeliveryFixture fixture)
     public async Task Print_and_email_deliveries_hand_the_documents_to_their_EDoc_tasks_once_and_a_retry_mails_and_marks_the_failed_ones()
     {
         await SeedJobTaskAsync("C000061", "E61", ("INV611", Cycle), ("INV612", Cycle));
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("th-TH");
         var bus = fixture.Services.GetRequiredService<IEventBus>();
         await bus.SubscribeAsync<ProcessTaskEmailDeliveryIntegrationEvent, IIntegrationEventHandler<ProcessTaskEmailDeliveryIntegrationEvent>>("-Delivery");
 

@@ -1,3 +1,4 @@
+using TKSLibrary;
 using valdaRia.Core.Domain.Models;
 using valdaRia.Domain.Core.Models;
 
@@ -23,6 +24,6 @@ public static class DocumentFileHelper
 
     private static string GetFolder(AppSettings appSettings, Company company, Product product, JobTaskDetail taskDetail)
     {
-        return appSettings.CreatePath(_basePath: product?.BasePath ?? company.BasePath, folderName: taskDetail.DateCreated.ToString("yyyyMMdd"));
+        return appSettings.CreatePath(_basePath: product?.BasePath ?? company.BasePath, folderName: taskDetail.DateCreated.ToString("yyyyMMdd", CultureInfoHelper.CultureInfoEN));
     }
 }
