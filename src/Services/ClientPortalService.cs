@@ -37,7 +37,7 @@ public class ClientPortalService : IClientPortalService
         var apiKeyClient = this._httpClientFactory.CreateClient("ClientPortalClient");
         apiKeyClient.DefaultRequestHeaders.Add("x-appname", "valdaria");
         apiKeyClient.DefaultRequestHeaders.Add("X-API-KEY", _appSettings.ClientPortalApiKey);
-        var apiKeyResponse = await apiKeyClient.GetAsync($"v2/Subscriptions/current/api-key?productId={104}&clientId={clientId}",cancellationToken);
+        var apiKeyResponse = await apiKeyClient.GetAsync($"v2/Subscriptions/current/api-key?productId=104&clientId={clientId}",cancellationToken);
         // Both a non-success status and an unparseable body return null, so callers cannot tell
         // them apart. Only the parse failure is logged, with the raw body.
         if (!apiKeyResponse.IsSuccessStatusCode)

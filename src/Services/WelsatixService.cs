@@ -118,7 +118,7 @@ namespace valdaRia.Delivery.Application.Services
                 var jsonObj = JObject.Parse(responseString);
                 // Serializing the raw string yields a quoted JSON string literal for the log, not
                 // a parsed object.
-                var logresponse = JsonSerializer.Serialize<string>(responseString, (JsonSerializerOptions?)null);
+                var logresponse = JsonSerializer.Serialize(responseString);
                 var paseedResponse = jsonObj.ToObject<WelsatixResponse<List<WelsatixCreateTasksResponseDto>>>();
                 Exceptionless.ExceptionlessClient.Default.CreateLog("Task Created on welsatix successfully ").AddTags("CreateTaskOnWelsatixAsync")
                 .AddObject(logresponse).Submit();
@@ -130,7 +130,7 @@ namespace valdaRia.Delivery.Application.Services
             }
             else
             {
-                var logresponse = JsonSerializer.Serialize<string>(responseString, (JsonSerializerOptions?)null);
+                var logresponse = JsonSerializer.Serialize(responseString);
 
                 Exceptionless.ExceptionlessClient.Default.CreateLog("Task Created on welsatix failed ").AddTags("CreateTaskOnWelsatixFailed")
                 .AddObject(logresponse).Submit();
@@ -159,7 +159,7 @@ namespace valdaRia.Delivery.Application.Services
                 if (response.StatusCode == HttpStatusCode.OK && noErrorInResponse)
                 {
                     var jsonObj = JObject.Parse(responseString);
-                    var logresponse = JsonSerializer.Serialize<string>(responseString, (JsonSerializerOptions?)null);
+                    var logresponse = JsonSerializer.Serialize(responseString);
                     var paseedResponse = jsonObj.ToObject<WelsatixResponse<WelsatixCustomerResponseDto>>();
                     Exceptionless.ExceptionlessClient.Default.CreateLog($"Cutomer detail of {customerCode}", Exceptionless.Logging.LogLevel.Info).AddTags("GetCustomerByCustomerCode")
                     .AddObject(logresponse).Submit();

@@ -145,7 +145,7 @@ namespace valdaRia.Delivery.Application.Services
                     {
                         Status = new ServiceResponseStatusViewModel
                         {
-                            Code = (200).ToString(),
+                            Code = "200",
                             Description = "Success",
                         },
                         Data = resultConvert.Data,
