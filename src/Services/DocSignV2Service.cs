@@ -2,6 +2,7 @@ using AutoMapper;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Core.Domain.ViewModels.ValdaRiaTone;
 using valdaRia.Delivery.Domain.Interfaces;
+using valdaRia.Delivery.Domain.Models.DocSign;
 using valdaRia.Delivery.Domain.ViewModels.DocSign;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Domain.Core.ViewModels;
@@ -81,7 +82,7 @@ public class DocSignV2Service(
         var data = await valdaRiaToneService.DocsignCertificatesByStatusAsync(filterCriteria);
 
         // This compares against the current moment, not midnight. A certificate expiring later
-        // today is still marked 4, while one expiring earlier today is marked 3.
+        // today is still marked in use, while one expiring earlier today is marked expired.
         var dateCurrent = ZonedDateTimeHelper.Now;
 
         // Rows are ordered by company name. Certificates of the same company keep the order the
@@ -99,7 +100,7 @@ public class DocSignV2Service(
             TaxId = a.comp.TaxId,
             DateValidFrom = a.cert.DateValidFrom,
             DateExpired = a.cert.DateExpired,
-            statusId = a.cert.DateExpired > dateCurrent ? 4 : 3,
+            statusId = a.cert.DateExpired > dateCurrent ? (int)CertificateStatus.ใช้งาน : (int)CertificateStatus.หมดอายุ,
             StatusDescription = a.cert.DateExpired > dateCurrent ? "ใช้งาน" : "หมดอายุ",
         }).ToList();
 
@@ -129,18 +130,18 @@ public class DocSignV2Service(
             worksheetData.Cells[1, 6].Value = "StatusDescription";
 
             var row = 2;
-            foreach (var user in datas)
+            foreach (var certificate in datas)
             {
                 // Column 1 holds code and name joined by a hyphen, e.g. "C01-Acme", even though
                 // its header reads CompanyName.
-                worksheetData.Cells[row, 1].Value = user.CompanyCode + "-" + user.CompanyName;
-                worksheetData.Cells[row, 2].Value = user.ApplicationId;
-                worksheetData.Cells[row, 3].Value = user.TaxId;
+                worksheetData.Cells[row, 1].Value = certificate.CompanyCode + "-" + certificate.CompanyName;
+                worksheetData.Cells[row, 2].Value = certificate.ApplicationId;
+                worksheetData.Cells[row, 3].Value = certificate.TaxId;
                 // Dates are written as text, so the sheet will not sort them as dates. A missing
                 // date gives an empty cell.
-                worksheetData.Cells[row, 4].Value = user.DateValidFrom?.Date.ToString("dd-MM-yyyy") ?? string.Empty;
-                worksheetData.Cells[row, 5].Value = user.DateExpired?.Date.ToString("dd-MM-yyyy") ?? string.Empty;
-                worksheetData.Cells[row, 6].Value = user.StatusDescription;
+                worksheetData.Cells[row, 4].Value = certificate.DateValidFrom?.Date.ToString("dd-MM-yyyy") ?? string.Empty;
+                worksheetData.Cells[row, 5].Value = certificate.DateExpired?.Date.ToString("dd-MM-yyyy") ?? string.Empty;
+                worksheetData.Cells[row, 6].Value = certificate.StatusDescription;
                 row++;
             }
             // The bytes are copied out before the package is disposed, and the new stream starts

@@ -3,6 +3,7 @@ using valdaRia.Delivery.Domain.ViewModels.DocSign;
 using valdaRia.Domain.Core.Interfaces;
 using valdaRia.Core.Domain.Interfaces;
 using valdaRia.Delivery.Domain.Interfaces;
+using valdaRia.Delivery.Domain.Models.DocSign;
 
 namespace valdaRia.Delivery.Application.Services
 {
@@ -52,7 +53,7 @@ namespace valdaRia.Delivery.Application.Services
                        TaxId = a.comp.TaxId,
                        DateValidFrom = a.cert.DateValidFrom,
                        DateExpired = a.cert.DateExpired,
-                       statusId = a.cert.DateExpired > dateCurrent ? 4 : 3,
+                       statusId = a.cert.DateExpired > dateCurrent ? (int)CertificateStatus.ใช้งาน : (int)CertificateStatus.หมดอายุ,
                        StatusDescription = a.cert.DateExpired > dateCurrent ? "ใช้งาน" : "หมดอายุ",
                    }).ToList();
         }
