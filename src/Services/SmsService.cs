@@ -1,5 +1,6 @@
 using valdaRia.Core.Domain.Commands;
 using valdaRia.Delivery.Domain.Interfaces;
+using valdaRia.Delivery.Domain.Models.Constants;
 using valdaRia.Delivery.Domain.Models.SmsMkt;
 using valdaRia.Core.Domain.Models.Enums;
 using valdaRia.Delivery.Domain.Models.TOne;
@@ -129,7 +130,7 @@ public class SmsService : ISmsService
 
         int count = 0;
         var listJobNoIncomplete = await valdaRiaDbContext.SmsdeliveryReports
-            .Where(it => it.JobOrderNo != null && it.StatusId < 9999)
+            .Where(it => it.JobOrderNo != null && it.StatusId < SmsDeliveryReportStatus.Finished)
             .Select(it => it.JobOrderNo).Distinct().ToListAsync();
         var listReportIncomplete = await valdaRiaToneService.GetSmsReportIncomplete(listJobNoIncomplete);
 
@@ -193,7 +194,7 @@ public class SmsService : ISmsService
     public async Task<List<EDocSmsreport>> GetReportIncomplete()
     {
         var listJobNoIncomplete = await valdaRiaDbContext.SmsdeliveryReports
-            .Where(it => it.JobOrderNo != null && it.StatusId < 9999)
+            .Where(it => it.JobOrderNo != null && it.StatusId < SmsDeliveryReportStatus.Finished)
             .Select(it => it.JobOrderNo).Distinct().ToListAsync();
         return await valdaRiaToneService.GetSmsReportIncomplete(listJobNoIncomplete);
     }
