@@ -131,9 +131,7 @@ namespace valdaRia.Delivery.Application.Services
                         // share instances.
                         tasks.AddRange(temps.Select((temp) => Task.Run(async () =>
                         {
-                            var result = temp;
-
-                            result.Buffer = await fileService.ReadAllBytesAsync(temp.Path);
+                            temp.Buffer = await fileService.ReadAllBytesAsync(temp.Path);
 
                             return temp;
                         })));
@@ -281,9 +279,7 @@ namespace valdaRia.Delivery.Application.Services
             {
                 tasks.AddRange(temps.Select((temp) => Task.Run(async () =>
                 {
-                    var result = temp;
-
-                    result.Buffer = await fileService.ReadAllBytesAsync(temp.Path);
+                    temp.Buffer = await fileService.ReadAllBytesAsync(temp.Path);
 
                     return temp;
                 })));
